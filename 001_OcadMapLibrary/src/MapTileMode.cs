@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace OcadMapLibrary
+{
+    public enum MapTileMode
+    {
+        None,
+        Normal,
+        Honeycomb
+    }
+}

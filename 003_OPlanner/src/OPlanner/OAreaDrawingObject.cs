@@ -1,0 +1,27 @@
+using System.Windows.Controls;
+using System.Windows.Xps;
+using System.Windows.Xps.Packaging;
+using System.Windows;
+using System.Windows.Shapes;
+using System.Windows.Media;
+using OCourseTypes;
+
+namespace OPlanner {
+	public abstract class OAreaDrawingObject : ODrawingObject {
+		public OAreaDrawingObject(OCodeContainer newParent)
+			: base(newParent) {
+			Path.IsClosed = true;
+		}
+		public override bool HasStroke { get { return false; } }
+		public override bool HasFill { get { return true; } }
+		public override FrameworkElement GetVisual(CourseViewType viewType) {
+			var rcData = GetData();
+			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
+
+			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path();
+			rc.Data = (Geometry)Path.GetGeometry();
+			rc.Fill = brush;
+			return rc;
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using System.Windows.Controls;
+using System.Windows.Xps;
+using System.Windows.Xps.Packaging;
+using System.Windows;
+using System.Windows.Shapes;
+using System.Windows.Media;
+using OCourseTypes;
+
+namespace OPlanner {
+	public class ODistanceMeasure : OLinearDrawingObject {
+		public ODistanceMeasure(OCodeContainer newParent) : base(newParent) {
+		}
+		public override string ObjectCodePrefix {
+			get {
+				return "DM";
+			}
+		}
+		public override string XmlTag {
+			get {
+				return "ODistanceMeasure";
+			}
+		}
+		public override OBaseObject Clone(OCodeContainer newParent) {
+			ODistanceMeasure clone = new ODistanceMeasure(newParent);
+			PopulateClone(clone);
+			return clone;
+		}
+		public override FrameworkElement GetVisual(CourseViewType viewType) {
+			OPlannerData rcData = GetData();
+			Brush brush = Brushes.Red;
+
+			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
+			rc.Data = (Geometry)Path.GetGeometry();
+			rc.Stroke = brush;
+			rc.StrokeThickness = 1;
+			return rc;
+		}
+	}
+}
