@@ -33,6 +33,14 @@ namespace OcadMapLibrary
             get { return scale; }
             set { scale = value; }
         }
+
+        // Copies the values of another map info
+        public void Load(MapInfo source)
+        {
+            OcadMainVersion = source.OcadMainVersion;
+            OcadSubVersion = source.OcadSubVersion;
+            Scale = source.Scale;
+        }
     }
 
     /// <summary>

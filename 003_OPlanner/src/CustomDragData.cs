@@ -1,5 +1,12 @@
 namespace OPlanner
 {
+    public enum CustomDropAction
+    {
+        None,
+        Move,
+        Copy
+    }
+
     public class CustomDragData
     {
         public DragListBox ListBoxSource;

@@ -10,6 +10,7 @@ using System.Windows.Media;
 namespace OPlanner
 {
     public delegate void DescriptionSelectedEventHandler(string code, int column);
+    public delegate void FeatureSizeSetEventHandler(double x, double y);
     
     /// <summary>
     /// Interaction logic for DescriptionsHeader.xaml

@@ -9,6 +9,7 @@ using System.Windows.Threading;
 namespace OPlanner
 {
     public delegate void CustomDropHandler(object sender, CustomDragData data);
+    public delegate void AllowDropCheckHandler(CustomDragData data, out bool allowDrop);
 
     public class DragListBox : ListBox
     {

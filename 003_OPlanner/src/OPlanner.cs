@@ -158,7 +158,7 @@ namespace OPlanner
 
      #region OText class
 
-     public class OText : OOpacityMapObject, ICodeObject, IText
+     public class OText : OOpacityMapObject, ICodeObject, IText, IGlobalObject, IOneSizeable, ICourseObject, IGetVisual
      {
           #region IGlobalObject Members
           private bool displayGlobally;
@@ -366,7 +366,7 @@ namespace OPlanner
      }
      #endregion
 
-     public class OInvisiblePoint : OMapObject, IConnectableObject, IAutoJoin
+     public class OInvisiblePoint : OMapObject, IConnectableObject, IAutoJoin, ICourseObject, IGetVisual
      {
           #region Constructors
           public OInvisiblePoint(OCodeContainer newParent)

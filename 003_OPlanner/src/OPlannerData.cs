@@ -79,7 +79,7 @@ namespace OPlanner
         public PageOrientation? CoursesPageOrientation, DescriptionsPageOrientation;
         
         
-        OMapInfo mapInfo;
+        MapInfo mapInfo;
         
         public override List<OBaseObject> CodeObjects
         {
@@ -127,7 +127,7 @@ namespace OPlanner
 
         #region read/write to file
 
-        public OMapInfo MapInfo
+        public MapInfo MapInfo
         {
             get { return mapInfo; }
         }
@@ -673,7 +673,7 @@ namespace OPlanner
             DescriptionsPageOrientation = null;
 
 
-            mapInfo = new OMapInfo();
+            mapInfo = new MapInfo();
         }
 
         public void LoadFromFile(string fileName)

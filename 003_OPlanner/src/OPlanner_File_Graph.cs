@@ -457,7 +457,7 @@ namespace OPlanner
         }
         public double GetLength() // in km
         {
-            return Math.Round(GetLength(0, OrderedObjects.Count - 1) / 1000, 2);
+            return Math.Round((GetLength(0, OrderedObjects.Count - 1) + ExtraLength) / 1000, 2);
         }
         private double GetLength(int start, int finish) // in m
         {
@@ -502,7 +502,7 @@ namespace OPlanner
             // Pixels to inches: divide pixels by 96
             // Inches to centimetres X 2.54
             // Centimetres to metres / 100
-            return (length / 96 * 2.54 / 100 * Parent.MapScale) + ExtraLength;
+            return length / 96 * 2.54 / 100 * Parent.MapScale;
         }
         public double GetLegLength(int legNum)
         {

@@ -3,7 +3,12 @@ using System.Collections.Generic;
 
 namespace OPlanner
 {
-	public class OCurrentInfo : OCurrentInfoBase
+	public delegate void BasicEventHandler();
+	public delegate void SenderEventHandler(Object sender);
+	public delegate void SenderStringEventHandler(Object sender, string info);
+	public delegate void UpdateEventHandler(Object sender, UpdateType updateType, List<OBaseObject> objects, bool updatePropertiesPanel);
+
+	public partial class OCurrentInfo : OCurrentInfoBase
 	{
 		//for normal clone version cannot update reactive things (not to easy to trace all objects adresses)
 		public void LoadInfo(OCurrentInfoBase baseInfo)

@@ -4,7 +4,6 @@ using System.Windows.Xps.Packaging;
 using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Media;
-using OCourseTypes;
 
 namespace OPlanner {
 	public abstract class OAreaDrawingObject : ODrawingObject {

@@ -4,7 +4,6 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Windows;
 using System.Xml;
-using OCourseTypes;
 
 namespace OPlanner {
 	public class OCourseDescriptions : OOpacityMapObject, IGlobalObject, ICourseObject {

@@ -4,22 +4,17 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows.Ink;
-using OMapLib;
+using OcadMapLibrary;
 
 namespace OPlanner
 {
-	public class OCurrentInfo
+	public partial class OCurrentInfo
 	{		
-		public ObservableCollection<OBaseObject> SelectedObjects = new ObservableCollection<OBaseObject>();
-
-		public event ObjectsCreatedHandler ObjectsCreated;
-		public event ObjectsDeletedHandler ObjectsDeleted;
-		public event ObjectsModifiedHandler ObjectsModified;
-		public event ObjectsSelectHandler ObjectsSelected;
-		public event CoursesCreatedHandler CoursesCreated;
-		public event CoursesDeletedHandler CoursesDeleted;
-		public event ScaleModifiedHandler ScaleModified;
-		public event RotationModifiedHandler RotationModified;
+		public event SenderEventHandler ObjectsModified;
+		public event SenderEventHandler CoursesCreated;
+		public event SenderEventHandler CoursesDeleted;
+		public event SenderEventHandler ScaleModified;
+		public event SenderEventHandler RotationModified;
 
 		public void Copy(OCurrentInfo original)
 		{
@@ -29,21 +24,6 @@ namespace OPlanner
 		{
 			if (ObjectsModified != null)
 				ObjectsModified(source);
-		}
-		public void  InvokeObjectsCreated(object source)
-		{
-			if (ObjectsCreated != null)
-				ObjectsCreated(source);
-		}
-		public void  InvokeObjectsDeleted(object source)
-		{
-			if (ObjectsDeleted != null)
-				ObjectsDeleted(source);
-		}
-		public void  InvokeObjectsSelected(object source)
-		{
-			if (ObjectsSelected != null)
-				ObjectsSelected(source);
 		}
 		public void  InvokeCoursesCreated(object source)
 		{

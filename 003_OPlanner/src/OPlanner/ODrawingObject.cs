@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Xml;
-using OCourseTypes;
 
 namespace OPlanner {
 	public abstract class ODrawingObject : OOpacityMapObject, IGetVisual, ICourseObject {

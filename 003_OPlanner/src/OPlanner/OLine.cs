@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Windows;
-using OCourseTypes;
 
 namespace OPlanner {
 	public class OLine : OLinearDrawingObject {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Xml;
-using OCourseTypes;
+using OcdToXamlConverter;
 
 namespace OPlanner {
 	public class OOOBArea : OAreaDrawingObject, IGlobalObject {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Xml;
-using OCourseTypes;
 
 namespace OPlanner {
 	public class OOOBCross : OOpacityMapObject, IGetVisual, IGlobalObject, ICourseObject {

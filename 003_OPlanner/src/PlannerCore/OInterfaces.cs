@@ -1,0 +1,110 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+
+namespace OPlanner
+{
+    public interface IOData
+    {
+        OData GetObject(Type type);
+    }
+
+    public interface IBaseObject : IOData
+    {
+    }
+
+    public interface IRepresentable
+    {
+    }
+
+    public interface ICodeObject
+    {
+        string ObjectCode { get; }
+    }
+
+    public interface ITextDescription
+    {
+        string TextDescription { get; }
+    }
+
+    public interface ISymbolDescription
+    {
+        string GetDescription(int column);
+        Size GetFeatureSize();
+    }
+
+    public interface ISymbolTextDescription
+    {
+    }
+
+    public interface IMapObject
+    {
+        double X { get; }
+        double Y { get; }
+        int Depth { get; }
+        Point GetCentre();
+    }
+
+    public interface IRotatableObject
+    {
+        double Rotation { get; }
+    }
+
+    public interface IOpacityObject
+    {
+        double Opacity { get; }
+    }
+
+    public interface IConnectableObject : IOData
+    {
+        Point? GetLineStart(Point? nextPoint);
+        Point? GetLineEnd(Point? previousPoint);
+        Point? GetLineStartTarget();
+        Point? GetLineEndTarget();
+        bool ContainsPoint(Point? point);
+        Point GetCentre();
+    }
+
+    public interface IAutoRotate
+    {
+        double GetRotation(Point? nextPoint);
+    }
+
+    public interface IAutoJoin
+    {
+        bool AutoJoin { get; }
+    }
+
+    public interface IGetVisual
+    {
+        FrameworkElement GetVisual(CourseViewType viewType);
+        FrameworkElement GetOutlineVisual();
+        Rect GetVisualBounds(Transform transform);
+    }
+
+    public interface IGlobalObject
+    {
+    }
+
+    public interface IAllControls
+    {
+    }
+
+    public interface ICourseObject
+    {
+        CourseObjectType DefaultObjectType { get; }
+    }
+
+    public interface IOneSizeable
+    {
+    }
+
+    public interface IText
+    {
+    }
+
+    public interface IObjectRef
+    {
+        OBaseObject TargetObject { get; }
+    }
+}
