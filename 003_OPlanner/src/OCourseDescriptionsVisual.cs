@@ -38,10 +38,10 @@ namespace OPlanner {
                         (Color)ColorConverter.ConvertFromString(ObjectData.GetData().ControlColour));
                     path.StrokeThickness = 2;
                     path.Data = Geometry.Parse("M 0,0 L 20,0 M 0,-1 L 0,10");
-                    Content = path;
+                    MainVisual.Content = path;
                 }
                 else {
-                    Content = null;
+                    MainVisual.Content = null;
                 }
                 return;
 

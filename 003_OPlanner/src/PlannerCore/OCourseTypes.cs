@@ -15,23 +15,42 @@ namespace OPlanner
         HideAll
     }
 
+    // How a drawing is drawn: by dragging the mouse, or a click for each point
     public enum DrawingMode
     {
         None,
-        Freehand
+        Freehand,
+        PointByPoint
     }
 
     public enum ToolType
     {
         Select,
+        Create,
         RemovePoint,
         CreateNormalPoint,
         CreateQuadraticBezierPoint
     }
 
+    // The object that the Create tool makes: each value is the name of its class
     public enum CreateMode
     {
-        None
+        None,
+        OControl,
+        OStart,
+        OFinish,
+        OCrossingPoint,
+        ODrinksPoint,
+        OFirstAidPoint,
+        OOOBCross,
+        OCourseDescriptions,
+        OText,
+        OInvisiblePoint,
+        OLine,
+        OTapedRoute,
+        OUncrossableBoundary,
+        OOOBArea,
+        OAreaBlock
     }
 
     // What changed in the objects given to OCurrentInfo.ObjectsUpdated

@@ -39,8 +39,8 @@ namespace OPlanner
 
     public interface IMapObject
     {
-        double X { get; }
-        double Y { get; }
+        double X { get; set; }
+        double Y { get; set; }
         int Depth { get; }
         Point GetCentre();
     }
@@ -84,6 +84,7 @@ namespace OPlanner
 
     public interface IGlobalObject
     {
+        bool DisplayGlobally { get; }
     }
 
     public interface IAllControls

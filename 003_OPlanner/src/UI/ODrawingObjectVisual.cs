@@ -8,6 +8,7 @@ using System.IO;
 using System.IO.Packaging;
 using System.Windows.Xps.Packaging;
 using System.Windows.Documents;
+using OcdToXamlConverter;
 
 namespace OPlanner
 {

@@ -155,7 +155,7 @@ namespace OPlanner
                 {
                     if (associatedLine != null)
                     {
-                        parentCanvas.Children.Remove(associatedLine);
+                        parentCanvas.OObjectContainer.Children.Remove(associatedLine);
                         brushColor = "";
                         associatedLine = null;
                     }
@@ -186,7 +186,7 @@ namespace OPlanner
 
             if (!startPos.HasValue || !endPos.HasValue )
             {
-                parentCanvas.Children.Remove(associatedLine);
+                parentCanvas.OObjectContainer.Children.Remove(associatedLine);
                 brushColor = "";
                 associatedLine = null;
                 return;
@@ -194,7 +194,7 @@ namespace OPlanner
 
             if (thisConn.ContainsPoint(endPos) || nextConn.ContainsPoint(startPos))
             {
-                parentCanvas.Children.Remove(associatedLine);
+                parentCanvas.OObjectContainer.Children.Remove(associatedLine);
                 brushColor = "";
                 associatedLine = null;
                 return;
@@ -248,7 +248,7 @@ namespace OPlanner
         {
             if (associatedLine != null)
             {
-                parentCanvas.Children.Remove(associatedLine);
+                parentCanvas.OObjectContainer.Children.Remove(associatedLine);
                 brushColor = "";
                 associatedLine = null;
             }
@@ -351,7 +351,10 @@ namespace OPlanner
             double rotation = GetRotation();
 
             if (rotation == 0)
+            {
+                MainVisual.RenderTransform = null;
                 return;
+            }
 
             MainVisual.RenderTransform = new RotateTransform(rotation);
         }
