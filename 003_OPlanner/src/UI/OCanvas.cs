@@ -369,13 +369,18 @@ namespace OPlanner
             List<OObjectVisual> updated = new List<OObjectVisual>();
             List<OObjectVisual> neighbours = new List<OObjectVisual>();
 
+            // a control shows its code as its number, so a new code is drawn again
+            UpdateType visualUpdateType = updateType;
+            if (updateType == UpdateType.Code)
+                visualUpdateType = UpdateType.Redraw;
+
             for (int i = 0; i < this.visuals.Count; i++)
             {
                 OObjectVisual visual = this.visuals[i];
                 if (!MatchesAny(visual.ObjectData, objects))
                     continue;
 
-                visual.UpdateObject(updateType);
+                visual.UpdateObject(visualUpdateType);
                 updated.Add(visual);
 
                 // the leg from the previous object, a start's rotation and the numbers beside it are drawn from this object
