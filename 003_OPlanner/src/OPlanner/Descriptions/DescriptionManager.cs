@@ -783,7 +783,7 @@ namespace OPlanner
                     for (int i = 3; i <= tw; i++)
                     {
                         DescriptionSymbol s = GetSymbolByCode(sd.GetDescription(i));
-                        if (s != null)
+                        if (s != null || (i == 6 && sd.GetDescription(6) == null && sd.GetFeatureSize().Width != 0))
                         {
                             if (text != "")
                                 text += " ";
@@ -794,7 +794,7 @@ namespace OPlanner
                                 if (size.Width != 0)
                                     text += size.Width.ToString() + "m";
                                 if (size.Height != 0 && size.Width != 0)
-                                    text += "by" + size.Height.ToString() + "m";
+                                    text += " by " + size.Height.ToString() + "m";
                             }
                             else
                                 text += s.Text;
