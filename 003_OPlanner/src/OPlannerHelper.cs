@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace OPlanner {
@@ -70,6 +71,23 @@ namespace OPlanner {
             Uri uri = new Uri(absolute);
             Uri baseUri = new Uri(basePath);
             return baseUri.MakeRelativeUri(uri).ToString();
+        }
+
+        ///<summary>The course description sheets of the data and of its courses: they show the courses, the codes and
+        ///the descriptions of the objects</summary>
+        public static List<OBaseObject> GetCourseDescriptions(OPlannerData data) {
+            List<OBaseObject> objects = new List<OBaseObject>(data.OObjects);
+            for (int i = 0; i < data.Courses.Count; i++) {
+                objects.AddRange(data.Courses[i].OObjects);
+            }
+
+            List<OBaseObject> sheets = new List<OBaseObject>();
+            for (int i = 0; i < objects.Count; i++) {
+                if (objects[i].GetObject(typeof(OCourseDescriptions)) != null) {
+                    sheets.Add(objects[i]);
+                }
+            }
+            return sheets;
         }
 
         public static System.Windows.Window MainWindow {

@@ -38,10 +38,12 @@ namespace OPlanner
 
 			if (item.Value == "TextDescription")
 			{
+				info.InvokeDataChanging(this, "New Text Description");
 				OTextDescription newTextDescription = new OTextDescription(course);
 				newTextDescription.ObjectCode = newTextDescription.ObjectCodePrefix +
 					Convert.ToString(course.GetNextCodeNum(typeof(OTextDescription)));
 				course.AddOrderedObject(newTextDescription);
+				info.InvokeDataChanged(this, "New Text Description");
 				info.SelectedObjects.Clear();
 				info.SelectedObjects.Add(newTextDescription);
 				info.InvokeObjectsCreated(this);

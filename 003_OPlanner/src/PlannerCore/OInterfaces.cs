@@ -24,13 +24,15 @@ namespace OPlanner
 
     public interface ITextDescription
     {
-        string TextDescription { get; }
+        string TextDescription { get; set; }
     }
 
     public interface ISymbolDescription
     {
         string GetDescription(int column);
         Size GetFeatureSize();
+        void SetDescription(int column, string code);
+        void SetFeatureSize(double x, double y);
     }
 
     public interface ISymbolTextDescription
@@ -47,12 +49,12 @@ namespace OPlanner
 
     public interface IRotatableObject
     {
-        double Rotation { get; }
+        double Rotation { get; set; }
     }
 
     public interface IOpacityObject
     {
-        double Opacity { get; }
+        double Opacity { get; set; }
     }
 
     public interface IConnectableObject : IOData
@@ -72,7 +74,7 @@ namespace OPlanner
 
     public interface IAutoJoin
     {
-        bool AutoJoin { get; }
+        bool AutoJoin { get; set; }
     }
 
     public interface IGetVisual
@@ -84,7 +86,7 @@ namespace OPlanner
 
     public interface IGlobalObject
     {
-        bool DisplayGlobally { get; }
+        bool DisplayGlobally { get; set; }
     }
 
     public interface IAllControls
@@ -98,10 +100,12 @@ namespace OPlanner
 
     public interface IOneSizeable
     {
+        double Size { get; set; }
     }
 
     public interface IText
     {
+        string Text { get; set; }
     }
 
     public interface IObjectRef

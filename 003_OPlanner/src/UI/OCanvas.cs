@@ -417,7 +417,7 @@ namespace OPlanner
             return obj;
         }
 
-        private static bool MatchesAny(OBaseObject obj, List<OBaseObject> objects)
+        public static bool MatchesAny(OBaseObject obj, List<OBaseObject> objects)
         {
             for (int i = 0; i < objects.Count; i++)
             {
