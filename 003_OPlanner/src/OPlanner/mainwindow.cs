@@ -190,6 +190,9 @@ namespace OPlanner
             needsSaving = true;
             UpdateUndoRedoItems();
             UpdateRemoveMapItem();
+            UpdateSaveItems();
+            UpdateDeleteItem();
+            UpdateDeselectItem();
         }
 
         private void CanRedoHandler(object sender, CanExecuteRoutedEventArgs e)
@@ -204,6 +207,9 @@ namespace OPlanner
             needsSaving = true;
             UpdateUndoRedoItems();
             UpdateRemoveMapItem();
+            UpdateSaveItems();
+            UpdateDeleteItem();
+            UpdateDeselectItem();
         }
 
         private void ObjectsSelectedHandler(Object sender)
@@ -279,7 +285,7 @@ namespace OPlanner
         {
             info.InvokeDataChanging(this, "Remove Map");
             info.Data.MapFileAbsolute = "";
-            if (info.Data.CanvasSizeMode == CSMode.MapDefined)
+            if (info.Data.CanvasSizeMode == AutoManual.Auto)
                 info.Data.CanvasSize = mainCanvas.GetMapSize();
             info.InvokeDataChanged(this, "Remove Map");
             info.InvokeMapUpdated(this);
