@@ -293,7 +293,17 @@ namespace OPlanner
             {
                 CustomResult result = LoadMapFile(fileName);
                 if (!result.Success)
+                {
                     RemoveMap();
+
+                    // the course is shown without its map, and the window says why
+                    if (this.parentWindow != null)
+                    {
+                        ErrorManager manager = new ErrorManager();
+                        manager.AddError(result.Message);
+                        manager.ShowErrors(this.parentWindow);
+                    }
+                }
             }
 
             UpdateCanvasSize();
@@ -308,6 +318,7 @@ namespace OPlanner
             // the drawing in progress belongs to the data that was replaced
             this.drawingObject = null;
             this.isDragging = false;
+            UpdateCursor();
 
             if (this.info.Data == null)
             {
