@@ -894,13 +894,14 @@ namespace OPlanner
             this.info.InvokeObjectsUpdated(this, updateType, new List<OBaseObject>(new OBaseObject[] { this.drawingObject }), false);
         }
 
-        private void RemoveDrawing(ODrawingObject drawing)
+        // An object in a course leaves that course, any other leaves the data
+        private void RemoveObject(OBaseObject obj)
         {
-            Course course = drawing.GetCourse();
+            Course course = obj.GetCourse();
             if (course != null)
-                course.RemoveObject(drawing);
+                course.RemoveObject(obj);
             else
-                this.info.Data.RemoveObjectFully(drawing);
+                this.info.Data.RemoveObjectFully(obj);
         }
 
         // Ends the drawing in progress; a drawing without a segment is dropped
@@ -912,7 +913,7 @@ namespace OPlanner
 
             if (drawing.Path.Segments.Count == 0)
             {
-                RemoveDrawing(drawing);
+                RemoveObject(drawing);
                 this.info.InvokeDataChanged(this, "Create Object");
                 this.info.InvokeObjectsDeleted(this);
                 return;
@@ -934,7 +935,7 @@ namespace OPlanner
                 ReleaseMouseCapture();
             }
 
-            RemoveDrawing(drawing);
+            RemoveObject(drawing);
             this.info.InvokeDataChanged(this, "Create Object");
             this.info.InvokeObjectsDeleted(this);
         }
@@ -953,11 +954,7 @@ namespace OPlanner
             List<OBaseObject> deleted = new List<OBaseObject>(this.info.SelectedObjects);
             for (int i = 0; i < deleted.Count; i++)
             {
-                Course course = deleted[i].GetCourse();
-                if (course != null)
-                    course.RemoveObject(deleted[i]);
-                else
-                    this.info.Data.RemoveObjectFully(deleted[i]);
+                RemoveObject(deleted[i]);
             }
 
             this.info.SelectedObjects.Clear();
