@@ -36,6 +36,7 @@ namespace OPlanner
         private bool isDragging;
         private bool hasMoved;
         private Point dragStart;
+        private List<OBaseObject> movedObjects;
 
         // the drawing in progress, and what is selected when it is finished
         private ODrawingObject drawingObject;
@@ -409,7 +410,12 @@ namespace OPlanner
                     neighbours[i].UpdateObject(UpdateType.Position);
             }
 
-            // the description sheets show the codes, the descriptions and the lengths
+            // the description sheets show the codes, the descriptions and the lengths; while an object is
+            // moved or drawn freehand they wait for the last update (the one that also updates the panels)
+            if ((updateType == UpdateType.Position || updateType == UpdateType.Drawing || updateType == UpdateType.FreehandDrawing)
+                && !updatePropertiesPanel)
+                return;
+
             for (int i = 0; i < this.visuals.Count; i++)
             {
                 if (this.visuals[i] is OCourseDescriptionsVisual
@@ -665,9 +671,9 @@ namespace OPlanner
                     this.hasMoved = true;
                 }
 
-                List<OBaseObject> moved = MoveSelectedObjects(offset);
+                this.movedObjects = MoveSelectedObjects(offset);
                 this.dragStart = position;
-                this.info.InvokeObjectsUpdated(this, UpdateType.Position, moved, false);
+                this.info.InvokeObjectsUpdated(this, UpdateType.Position, this.movedObjects, false);
             }
             else if (this.drawingObject != null && this.isFreehandDrawing)
             {
@@ -691,7 +697,10 @@ namespace OPlanner
             {
                 this.isDragging = false;
                 if (this.hasMoved)
+                {
                     this.info.InvokeDataChanged(this, "Move Objects");
+                    this.info.InvokeObjectsUpdated(this, UpdateType.Position, this.movedObjects, true);
+                }
             }
             else if (this.isFreehandDrawing && this.drawingObject != null)
             {
