@@ -76,10 +76,8 @@ namespace OPlanner {
         ///<summary>The course description sheets of the data and of its courses: they show the courses, the codes and
         ///the descriptions of the objects</summary>
         public static List<OBaseObject> GetCourseDescriptions(OPlannerData data) {
-            List<OBaseObject> objects = new List<OBaseObject>(data.OObjects);
-            for (int i = 0; i < data.Courses.Count; i++) {
-                objects.AddRange(data.Courses[i].OObjects);
-            }
+            // a sheet of a course through a reference is the sheet of the data it refers to
+            List<OBaseObject> objects = DialogHelper.GetAllObjects(data);
 
             List<OBaseObject> sheets = new List<OBaseObject>();
             for (int i = 0; i < objects.Count; i++) {
