@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace OPlanner {
@@ -71,21 +70,6 @@ namespace OPlanner {
             Uri uri = new Uri(absolute);
             Uri baseUri = new Uri(basePath);
             return baseUri.MakeRelativeUri(uri).ToString();
-        }
-
-        ///<summary>The course description sheets of the data and of its courses: they show the courses, the codes and
-        ///the descriptions of the objects</summary>
-        public static List<OBaseObject> GetCourseDescriptions(OPlannerData data) {
-            // a sheet of a course through a reference is the sheet of the data it refers to
-            List<OBaseObject> objects = DialogHelper.GetAllObjects(data);
-
-            List<OBaseObject> sheets = new List<OBaseObject>();
-            for (int i = 0; i < objects.Count; i++) {
-                if (objects[i].GetObject(typeof(OCourseDescriptions)) != null) {
-                    sheets.Add(objects[i]);
-                }
-            }
-            return sheets;
         }
 
         public static System.Windows.Window MainWindow {

@@ -179,7 +179,7 @@ namespace OPlanner
 			string name = newCourseBox.Text;
 			if (!IsFreeName(name, null))
 			{
-				ObjectProperties.ShowError("A new course needs a name that no other course has.", this);
+				ObjectProperties.ShowError("Name is required and must not be used by another course", this);
 				return;
 			}
 
@@ -238,7 +238,7 @@ namespace OPlanner
 				if (!IsFreeName(text, course))
 				{
 					RefreshCourse();
-					ObjectProperties.ShowError("The name \"" + text + "\" is empty or another course has it.", this);
+					ObjectProperties.ShowError("Name is required and must not be used by another course", this);
 					return;
 				}
 
@@ -253,7 +253,7 @@ namespace OPlanner
 			if (!double.TryParse(text, out value))
 			{
 				RefreshCourse();
-				ObjectProperties.ShowError("\"" + text + "\" is not a number.", this);
+				ObjectProperties.ShowError((sender == climbBox ? "Climb" : "Extra length") + " must be a number", this);
 				return;
 			}
 
@@ -275,7 +275,7 @@ namespace OPlanner
 		private void EndCourseChange(string label)
 		{
 			info.InvokeDataChanged(this, label);
-			info.InvokeObjectsUpdated(this, UpdateType.Description, OPlannerHelper.GetCourseDescriptions(info.Data), false);
+			info.InvokeObjectsUpdated(this, UpdateType.Description, new List<OBaseObject>(), false);
 		}
 
 		private void tapesToFinishBox_Click(object sender, RoutedEventArgs e)

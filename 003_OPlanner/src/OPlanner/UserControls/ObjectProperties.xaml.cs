@@ -194,10 +194,6 @@ namespace OPlanner
 
 			List<OBaseObject> objects = new List<OBaseObject>();
 			objects.Add(currentObject);
-			// the description sheets show the descriptions
-			if (updateType == UpdateType.Description)
-				objects.AddRange(OPlannerHelper.GetCourseDescriptions(info.Data));
-
 			info.InvokeObjectsUpdated(this, updateType, objects, true);
 		}
 
@@ -251,9 +247,9 @@ namespace OPlanner
 			if (code == codeObject.ObjectCode)
 				return null;
 			if (code == "")
-				return "An object needs a code.";
+				return "Code is required";
 			if (codeObject.Parent.GetObjectByCode(code) != null)
-				return "Another object has the code \"" + code + "\".";
+				return "Code \"" + code + "\" is used by another object";
 
 			info.InvokeDataChanging(this, "Change Code");
 			codeObject.ObjectCode = code;
@@ -265,13 +261,13 @@ namespace OPlanner
 		{
 			double value;
 			if (!double.TryParse(box.Text, out value))
-				return "\"" + box.Text + "\" is not a number.";
+				return "Value must be a number";
 
 			if (box == opacityBox)
 			{
 				IOpacityObject opacityObject = (IOpacityObject)GetPart(typeof(IOpacityObject));
 				if (value < 0 || value > 100)
-					return "The opacity is a number from 0 to 100.";
+					return "Opacity must be between 0 and 100";
 				if (value == opacityObject.Opacity)
 					return null;
 
@@ -293,7 +289,7 @@ namespace OPlanner
 			{
 				IOneSizeable sizeable = (IOneSizeable)GetPart(typeof(IOneSizeable));
 				if (value <= 0)
-					return "The size is a number above 0.";
+					return "Size must be a number greater than 0";
 				if (value == sizeable.Size)
 					return null;
 
@@ -305,7 +301,7 @@ namespace OPlanner
 			{
 				OCourseDescriptions courseDescriptions = (OCourseDescriptions)GetPart(typeof(OCourseDescriptions));
 				if (value != Math.Floor(value) || value < 0)
-					return "The number of rows is a whole number, 0 for all.";
+					return "Rows must be a whole number, 0 for all";
 				if (value == courseDescriptions.MaxRows)
 					return null;
 
@@ -322,7 +318,10 @@ namespace OPlanner
 			if (sender == objectTextBox)
 			{
 				IText text = (IText)GetPart(typeof(IText));
-				if (objectTextBox.Text == (text.Text ?? ""))
+				string oldValue = text.Text;
+				if (oldValue == null)
+					oldValue = "";
+				if (objectTextBox.Text == oldValue)
 					return null;
 
 				info.InvokeDataChanging(this, "Change Text");
@@ -332,7 +331,10 @@ namespace OPlanner
 			else if (sender == textDescriptionBox)
 			{
 				ITextDescription textDescription = (ITextDescription)GetPart(typeof(ITextDescription));
-				if (textDescriptionBox.Text == (textDescription.TextDescription ?? ""))
+				string oldValue = textDescription.TextDescription;
+				if (oldValue == null)
+					oldValue = "";
+				if (textDescriptionBox.Text == oldValue)
 					return null;
 
 				info.InvokeDataChanging(this, "Change Text Description");
@@ -342,7 +344,10 @@ namespace OPlanner
 			else if (sender == fillColorBox)
 			{
 				OAreaBlock areaBlock = (OAreaBlock)GetPart(typeof(OAreaBlock));
-				if (fillColorBox.Text == (areaBlock.FillColor ?? ""))
+				string oldValue = areaBlock.FillColor;
+				if (oldValue == null)
+					oldValue = "";
+				if (fillColorBox.Text == oldValue)
 					return null;
 
 				info.InvokeDataChanging(this, "Change Fill Colour");
@@ -352,7 +357,10 @@ namespace OPlanner
 			else if (sender == titleBox)
 			{
 				OCourseDescriptions courseDescriptions = (OCourseDescriptions)GetPart(typeof(OCourseDescriptions));
-				if (titleBox.Text == (courseDescriptions.Title ?? ""))
+				string oldValue = courseDescriptions.Title;
+				if (oldValue == null)
+					oldValue = "";
+				if (titleBox.Text == oldValue)
 					return null;
 
 				info.InvokeDataChanging(this, "Change Title");

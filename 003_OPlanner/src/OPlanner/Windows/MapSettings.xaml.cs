@@ -78,7 +78,6 @@ namespace OPlanner
 
             // the map is scaled again, and every object is drawn with the new sizes
             info.InvokeMapUpdated(this);
-            info.InvokeObjectsUpdated(this, UpdateType.Redraw, DialogHelper.GetAllObjects(data), false);
             Close();
         }
 
