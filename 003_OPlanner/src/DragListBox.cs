@@ -328,7 +328,8 @@ namespace OPlanner
                 return null;
             }
 
-            if (scrollViewer.IsAncestorOf(e.OriginalSource as DependencyObject) == false)
+            // over an empty list, or while the items are hidden from hit-testing, the mouse is over the list's own border
+            if (this.IsAncestorOf(e.OriginalSource as DependencyObject) == false)
             {
                 e.Effects = DragDropEffects.None;
                 return null;

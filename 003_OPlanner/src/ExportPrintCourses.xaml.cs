@@ -128,7 +128,7 @@ namespace OPlanner {
                     newInfo.CourseViewType = CourseViewType.HideAll;
                 }
                 else {
-                    newInfo.CourseViewType = CourseViewType.Preview;
+                    newInfo.CourseViewType = CourseViewType.Outline;
                 }
 
                 //Fire the course selected event to force the above setting to update
@@ -293,7 +293,7 @@ namespace OPlanner {
                     newInfo.CourseViewType = CourseViewType.HideAll;
                 }
                 else {
-                    newInfo.CourseViewType = CourseViewType.Preview;
+                    newInfo.CourseViewType = CourseViewType.Outline;
                 }
 
                 //Fire the course selected event to force the above setting to update

@@ -16,6 +16,9 @@ namespace OPlanner {
 		public override double DefaultOpacity {
 			get { return 100; } // Strong colours here - hardly need to change
 		}
+		// a fixed object of a course, like the out-of-bounds areas
+		public override bool IsOrderedObject { get { return false; } }
+		public override CourseObjectType DefaultObjectType { get { return CourseObjectType.Fixed; } }
 		public override string ObjectCodePrefix {
 			get {
 				return "UB";

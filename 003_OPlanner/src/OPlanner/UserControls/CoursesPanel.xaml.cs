@@ -351,6 +351,10 @@ namespace OPlanner
 			if (course == null)
 				return;
 
+			// a drop that arrives without a place goes to the end
+			if (data.InsertIndex == -1)
+				data.InsertIndex = course.OrderedObjects.Count;
+
 			if (data.ListBoxSource == orderedList)
 			{
 				// the list gives the place before the object is taken out, the course wants it after
@@ -364,9 +368,8 @@ namespace OPlanner
 				course.MoveOrderedObject(data.OriginalIndex, newIndex);
 				info.InvokeDataChanged(this, "Move Course Object");
 
-				// the legs, the numbers and the sheets follow the order
-				info.InvokeObjectsUpdated(this, UpdateType.Redraw, new List<OBaseObject>(course.OrderedObjects), false);
-				RefreshLists();
+				// the legs, the numbers and the sheets follow the order; a leg that is no longer there goes with the rebuild
+				info.InvokeObjectsCreated(this);
 				return;
 			}
 

@@ -377,7 +377,9 @@ namespace OPlanner
 			{
 				info.InvokeDataChanging(this, "Change Shown On Every Course");
 				((IGlobalObject)GetPart(typeof(IGlobalObject))).DisplayGlobally = globalBox.IsChecked == true;
-				EndChange("Change Shown On Every Course", UpdateType.Redraw);
+				// which objects a course shows is decided when the canvas is built
+				info.InvokeDataChanged(this, "Change Shown On Every Course");
+				info.InvokeObjectsCreated(this);
 			}
 			else if (sender == autoJoinBox)
 			{
