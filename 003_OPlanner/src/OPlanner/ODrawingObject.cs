@@ -19,7 +19,7 @@ namespace OPlanner {
 			XmlElement e = base.GetXmlElement(doc);
 			PathGeometry pg = path.GetGeometry();
 			if (pg != null)
-				e.SetAttribute("Geometry", pg.ToString());
+				e.SetAttribute("Geometry", pg.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			if (DrawingMode != OPlanner.DrawingMode.Freehand)
 				e.SetAttribute("DrawingMode", DrawingMode.ToString());
 			return e;

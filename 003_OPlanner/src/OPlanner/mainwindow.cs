@@ -30,7 +30,7 @@ namespace OPlanner
 
             // Load any file given on the command line
             if (App.CommandLineArgs.Length > 0)
-                OpenFile(App.CommandLineArgs[0]);
+                OpenFile(Path.GetFullPath(App.CommandLineArgs[0]));
         }
 
         // This function initialises the window.
@@ -555,7 +555,13 @@ namespace OPlanner
             else
             {
                 if (result == MessageBoxResult.Yes)
+                {
                     SaveFile(false);
+
+                    // a save that did not happen (Cancel in the Save dialog) keeps the file open
+                    if (needsSaving)
+                        return false;
+                }
 
                 return true;
             }

@@ -138,6 +138,17 @@ namespace OPlanner
                     this.segments.Add(newSegment);
                     lastPoint = factorySegment.Point2;
                 }
+                else if (figure.Segments[i] is PolyQuadraticBezierSegment)
+                {
+                    // neighbouring curves are joined into one segment when the geometry is parsed
+                    PolyQuadraticBezierSegment factorySegment = (PolyQuadraticBezierSegment)figure.Segments[i];
+                    for (int j = 0; j + 1 < factorySegment.Points.Count; j += 2)
+                    {
+                        CustomQuadraticBezierSegment newSegment = new CustomQuadraticBezierSegment(lastPoint, factorySegment.Points[j], factorySegment.Points[j + 1]);
+                        this.segments.Add(newSegment);
+                        lastPoint = factorySegment.Points[j + 1];
+                    }
+                }
             }
 
             return true;

@@ -29,6 +29,8 @@ namespace OPlanner
         private FrameworkElement mapElement;
         private Size mapSize;
         private string mapFile;
+        // the map of the data that could not be loaded; it is reported once
+        private string failedMapFile;
         private XpsDocument xpsDocument;
         private Size canvasSize;
 
@@ -298,12 +300,13 @@ namespace OPlanner
                     RemoveMap();
 
                     // the course is shown without its map, and the window says why
-                    if (this.parentWindow != null)
+                    if (this.parentWindow != null && fileName != this.failedMapFile)
                     {
                         ErrorManager manager = new ErrorManager();
                         manager.AddError(result.Message);
                         manager.ShowErrors(this.parentWindow);
                     }
+                    this.failedMapFile = fileName;
                 }
             }
 
@@ -325,6 +328,7 @@ namespace OPlanner
             {
                 ClearVisuals();
                 RemoveMap();
+                this.failedMapFile = null;
                 return;
             }
 
