@@ -197,7 +197,8 @@ namespace OcadMapLibrary
             otherFigure1.StartPoint = this.StartPoint;
             if (length >= this.GetLength())
             {
-                retList.Add(this.Clone());
+                otherFigure1.StartPoint = this.GetEndPoint();
+                retList.Insert(0, this.Clone());
                 return retList;
             }
             MapPathFigure otherFigure2 = new MapPathFigure();
@@ -381,6 +382,8 @@ namespace OcadMapLibrary
         public PathFigure GetPointedPath(double width, double startDistance, double endDistance)
         {
             double precisionValue = 0.0001;
+            startDistance = Math.Max(precisionValue / 3, startDistance);
+            endDistance = Math.Max(precisionValue / 3, endDistance);
             double targetStartDist = startDistance;
             double targetEndDist = endDistance;
             double length = GetLength();
@@ -394,8 +397,6 @@ namespace OcadMapLibrary
                 targetStartDist = startDistance * length / (startDistance + endDistance + precisionValue);
                 targetEndDist = endDistance * length / (startDistance + endDistance + precisionValue);
             }
-            targetStartDist = Math.Max(precisionValue / 3, targetStartDist);
-            targetEndDist = Math.Max(precisionValue / 3, targetEndDist);
             PathFigure retFigure = new PathFigure();
             retFigure.StartPoint = this.StartPoint;
             var splitted = this.SplitAtLength(targetStartDist);

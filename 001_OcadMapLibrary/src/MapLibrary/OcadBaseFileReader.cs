@@ -307,7 +307,7 @@ namespace OcadMapLibrary
             var height = p0.Y - p1.Y;
             if (width < 0)
             {
-                x = x - width;
+                x = x + width;
                 width = -width;
             }
             if (height < 0)

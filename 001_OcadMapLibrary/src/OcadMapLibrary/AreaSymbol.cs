@@ -155,7 +155,7 @@ namespace OcadMapLibrary
 
             double tileWidth = this.TileInfo.TileWidth;
             double tileHeight = this.TileInfo.TileHeight;
-            if (tileWidth <= 0 || tileHeight <= 0)
+            if (tileWidth <= 0 || tileHeight <= 0 || symbolBoundingRect.IsEmpty)
             {
                 drawingContext.Pop();
                 return;
@@ -176,11 +176,11 @@ namespace OcadMapLibrary
             double offsetY = 0;
 
             // calc x offset
-            int nearestValue = (int)Math.Round(rotatedGeometryRect.Left / tileWidth);
+            int nearestValue = (int)Math.Floor(rotatedGeometryRect.Left / tileWidth);
             offsetX = tileWidth * nearestValue - rotatedGeometryRect.Left;
 
             // calc y offset
-            nearestValue = (int)Math.Round(rotatedGeometryRect.Top / tileHeight);
+            nearestValue = (int)Math.Floor(rotatedGeometryRect.Top / tileHeight);
             offsetY = tileHeight * nearestValue - rotatedGeometryRect.Top;
 
             int rowIdx = 0;
@@ -195,7 +195,7 @@ namespace OcadMapLibrary
                 double x = rotatedGeometryRect.Left + honeycombOffsetX + offsetX;
                 while (x <= rotatedGeometryRect.Right)
                 {
-                    Rect tileRect = new Rect(x + symbolOffsetX, y + symbolOffsetY,
+                    Rect tileRect = new Rect(x, y,
                         symbolBoundingRect.Width, symbolBoundingRect.Height);
 
                     if (rotateTransform != null)

@@ -280,7 +280,7 @@ namespace OcadMapLibrary
 			return result;
 		}
 
-		private DashInfo GetCorrectedDashInfo(double totalLength, DashInfo dashInfo, out int numGaps)
+		private DashInfo GetCorrectedDashInfo(double totalLength, DashInfo dashInfo, int minNumGaps, out int numGaps)
 		{
 			DashInfo dashInfoCopy = dashInfo.Clone();
 			numGaps = 0;
@@ -297,7 +297,7 @@ namespace OcadMapLibrary
 				dashMainLength = Math.Max(totalLength - (dashEndLength + dashInfoCopy.DashMainGap) * 2, 0);
 			}
 			int dashCount;
-			int tempCount = Math.Max(dashInfoCopy.MinNumGaps, 0) - 1;
+			int tempCount = Math.Max(minNumGaps, 0) - 1;
 			if (dashMainLength > 0) {
 				dashCount = (int)Math.Round((totalLength - dashEndLength * 2 - dashInfoCopy.DashMainGap) / (dashMainLength + dashInfoCopy.DashMainGap) + 0.1);
 				if (dashCount < tempCount) {
@@ -306,7 +306,7 @@ namespace OcadMapLibrary
 			} else {
 				dashCount = tempCount;
 			}
-			if (dashCount < 0) {
+			if (dashCount < 0 || (dashCount == 0 && dashEndLength <= 0.0)) {
 				dashEndLength = totalLength / 2.0;
 			} else {
 				double magnification = (totalLength - dashInfoCopy.DashMainGap * (dashCount + 1)) / (dashEndLength * 2 + dashMainLength * dashCount);
@@ -325,7 +325,7 @@ namespace OcadMapLibrary
 		{
 			double totalLength = data.GetLength();
 			int numGaps;
-			DashInfo actualDashInfo = GetCorrectedDashInfo(totalLength, this.MainDashInfo, out numGaps);
+			DashInfo actualDashInfo = GetCorrectedDashInfo(totalLength, this.MainDashInfo, minNumGaps, out numGaps);
 			if (actualDashInfo == null) {
 				return;
 			}
@@ -407,7 +407,7 @@ namespace OcadMapLibrary
 		{
 			double totalLength = data.GetLength();
 			int numGaps;
-			DashInfo actualDashInfo = GetCorrectedDashInfo(totalLength, this.MainDashInfo, out numGaps);
+			DashInfo actualDashInfo = GetCorrectedDashInfo(totalLength, this.MainDashInfo, minNumGaps, out numGaps);
 			if (actualDashInfo == null) {
 				return;
 			}
@@ -454,6 +454,8 @@ namespace OcadMapLibrary
 
 			for (int i = 0; i < parts.Count - 1; i++) {
 				double angle = (parts[i].GetAngleAtEnd() + parts[i + 1].GetAngleAtStart()) / 2.0;
+				if (Math.Abs(parts[i].GetAngleAtEnd() - parts[i + 1].GetAngleAtStart()) > Math.PI)
+					angle += Math.PI;
 				angle = angle / Math.PI * 180.0;
 				Point point = parts[i + 1].StartPoint;
 				Transform rotateTransform = new RotateTransform(angle);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO;
 
@@ -152,7 +153,7 @@ namespace OcadMapLibrary
             }
 
             double value = 0.0;
-            if (!double.TryParse(m, out value))
+            if (!double.TryParse(m, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 return 0;
             }
@@ -1522,35 +1523,35 @@ namespace OcadMapLibrary
                 double param;
                 if (str1 != null)
                 {
-                    param = System.Convert.ToDouble(str1);
+                    param = System.Convert.ToDouble(str1, CultureInfo.InvariantCulture);
                     c = param;
                 }
 
                 str1 = str["m"];
                 if (str1 != null)
                 {
-                    param = System.Convert.ToDouble(str1);
+                    param = System.Convert.ToDouble(str1, CultureInfo.InvariantCulture);
                     m = param;
                 }
 
                 str1 = str["y"];
                 if (str1 != null)
                 {
-                    param = System.Convert.ToDouble(str1);
+                    param = System.Convert.ToDouble(str1, CultureInfo.InvariantCulture);
                     y = param;
                 }
 
                 str1 = str["k"];
                 if (str1 != null)
                 {
-                    param = System.Convert.ToDouble(str1);
+                    param = System.Convert.ToDouble(str1, CultureInfo.InvariantCulture);
                     k = param;
                 }
 
                 str1 = str["t"];
                 if (str1 != null)
                 {
-                    param = System.Convert.ToDouble(str1);
+                    param = System.Convert.ToDouble(str1, CultureInfo.InvariantCulture);
                     t = param;
                     this.isTransparent = true;
                 }

@@ -71,7 +71,7 @@ namespace OcadMapLibrary
                 return boundingRect;
 
             double radius = this.radius + this.StrokeThickness / 2;
-            boundingRect = new Rect(-radius, -radius, radius * 2, radius * 2);
+            boundingRect = new Rect(this.Center.X - radius, this.Center.Y - radius, radius * 2, radius * 2);
             if (boundingRect.IsEmpty == false)
                 boundingRect.Offset(position.X, position.Y);
 

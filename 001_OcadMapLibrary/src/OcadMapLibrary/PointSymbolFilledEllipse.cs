@@ -67,7 +67,7 @@ namespace OcadMapLibrary
             if (this.FillColor == null)
                 return boundingRect;
 
-            boundingRect = new Rect(-this.radius, -this.radius, this.radius * 2, this.radius * 2);
+            boundingRect = new Rect(this.Center.X - this.radius, this.Center.Y - this.radius, this.radius * 2, this.radius * 2);
             if (boundingRect.IsEmpty == false)
                 boundingRect.Offset(position.X, position.Y);
 

@@ -48,6 +48,9 @@ namespace OcadMapLibrary
 			if (symbol.IsHidden) {
 				return result;
 			}
+			if (data.IsEmpty) {
+				return result;
+			}
 			result = data;
 			result.Inflate(symbol.StrokeThickness / 2, symbol.StrokeThickness / 2);
 			return result;

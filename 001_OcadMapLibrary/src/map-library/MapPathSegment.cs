@@ -137,7 +137,7 @@ namespace OcadMapLibrary
         public override bool HasLength(Point startPoint)
         {
             double length = System.Windows.Point.Subtract(EndPoint, startPoint).Length;
-            if (length > 0)
+            if (length > 0 || this.Control1 != startPoint || this.Control2 != startPoint)
             {
                 return true;
             }

@@ -212,7 +212,7 @@ namespace OcadMapLibrary
                                 }
                                 columnCount += 1;
                                 forwardTabSpacing += columnWidth;
-                            } while (forwardTabSpacing < 0);
+                            } while (forwardTabSpacing < 0 && (columnCount < ColumnWidths.Count || lastColumnWidth > 0));
                         }
                         else
                         {
@@ -329,7 +329,7 @@ namespace OcadMapLibrary
                                 }
                                 columnCount += 1;
                                 forwardTabSpacing += columnWidth;
-                            } while (forwardTabSpacing < 0);
+                            } while (forwardTabSpacing < 0 && (columnCount < ColumnWidths.Count || lastColumnWidth > 0));
                         }
                         else
                         {

@@ -39,7 +39,7 @@ namespace OcadMapLibrary
             FileStream file;
             try
             {
-                file = new FileStream(path, FileMode.Open);
+                file = new FileStream(path, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {
