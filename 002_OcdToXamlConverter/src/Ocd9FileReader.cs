@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -1008,35 +1009,35 @@ namespace OcdToXamlConverter
                 double value;
                 if (valueStr != null)
                 {
-                    value = Convert.ToDouble(valueStr);
+                    value = Convert.ToDouble(valueStr, CultureInfo.InvariantCulture);
                     c = value;
                 }
 
                 valueStr = str["m"];
                 if (valueStr != null)
                 {
-                    value = Convert.ToDouble(valueStr);
+                    value = Convert.ToDouble(valueStr, CultureInfo.InvariantCulture);
                     m = value;
                 }
 
                 valueStr = str["y"];
                 if (valueStr != null)
                 {
-                    value = Convert.ToDouble(valueStr);
+                    value = Convert.ToDouble(valueStr, CultureInfo.InvariantCulture);
                     y = value;
                 }
 
                 valueStr = str["k"];
                 if (valueStr != null)
                 {
-                    value = Convert.ToDouble(valueStr);
+                    value = Convert.ToDouble(valueStr, CultureInfo.InvariantCulture);
                     k = value;
                 }
 
                 valueStr = str["t"];
                 if (valueStr != null)
                 {
-                    value = Convert.ToDouble(valueStr);
+                    value = Convert.ToDouble(valueStr, CultureInfo.InvariantCulture);
                     t = value;
                     this.isTransparent = true;
                 }
@@ -1206,7 +1207,7 @@ namespace OcdToXamlConverter
                 return 0;
             }
             double value = 0;
-            if (double.TryParse(sValue, out value) == false)
+            if (double.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) == false)
             {
                 return 0;
             }

@@ -429,6 +429,7 @@ namespace OcdToXamlConverter
             {
                 return new Rect(0, 0, 0, 0);
             }
+            extent.Union(new Point(0, 0));
             return extent;
         }
 

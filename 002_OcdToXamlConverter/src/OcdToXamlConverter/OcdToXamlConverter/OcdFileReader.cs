@@ -69,7 +69,7 @@ namespace OcdToXamlConverter
         {
             this.CleanUp();
 
-            FileStream ss = new FileStream(fileName, FileMode.Open);
+            FileStream ss = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(ss);
 
             // Check the file identification tag
@@ -190,8 +190,14 @@ namespace OcdToXamlConverter
         public static bool SaveAsXaml(UIElement elt, string fileName)
         {
             FileStream ss = new FileStream(fileName, FileMode.Create);
-            XamlWriter.Save(elt, ss);
-            ss.Close();
+            try
+            {
+                XamlWriter.Save(elt, ss);
+            }
+            finally
+            {
+                ss.Close();
+            }
             return true;
         }
     }

@@ -180,7 +180,8 @@ namespace OcdToXamlConverter
                 {
                     if (inverseFT is Transform)
                     {
-                        Geometry tempG = this.Data.Clone();
+                        GeometryGroup tempG = new GeometryGroup();
+                        tempG.Children.Add(this.Data.Clone());
                         tempG.Transform = (Transform)inverseFT;
                         adjBounds = tempG.Bounds;
                     }
@@ -217,6 +218,12 @@ namespace OcdToXamlConverter
                     hSpacing = drawingBounds.Height;
             }
 
+            if (wSpacing <= 0.0 || hSpacing <= 0.0)
+            {
+                drawingContext.Pop();
+                return;
+            }
+
             // Apply the fill transformation
             if (this.FillTransform != null)
             {
@@ -232,9 +239,9 @@ namespace OcdToXamlConverter
             double yOffCorr = 0.0;
             if (OffsetMode == CustomOffsetMode.Predictable)
             {
-                int iDistance = (int)Math.Round(adjBounds.Left / wSpacing);
+                int iDistance = (int)Math.Floor(adjBounds.Left / wSpacing);
                 xOffCorr = wSpacing * iDistance - adjBounds.Left;
-                iDistance = (int)Math.Round(adjBounds.Top / hSpacing);
+                iDistance = (int)Math.Floor(adjBounds.Top / hSpacing);
                 yOffCorr = hSpacing * iDistance - adjBounds.Top;
             }
 
