@@ -202,8 +202,12 @@ namespace OPlanner {
                     //Save to the stream
                     string filename = dialog.FileName;
                     FileStream qimage = new FileStream(filename, FileMode.Create);
-                    encoder.Save(qimage);
-                    qimage.Close();
+                    try {
+                        encoder.Save(qimage);
+                    }
+                    finally {
+                        qimage.Close();
+                    }
                 }
             }
         }

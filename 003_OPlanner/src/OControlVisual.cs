@@ -266,7 +266,8 @@ namespace OPlanner {
                 //the original drag start, so no permanent change is made if the user
                 //just clicks
                 if (!hasNumberMoved) {
-                    if (pos.X - left != dragNumberStart.X || pos.Y - top != dragNumberStart.Y) {
+                    Size numberTextSize = numberTextVisual.GetSize();
+                    if (pos.X - left - numberTextSize.Width / 2 != dragNumberStart.X || pos.Y - top - numberTextSize.Height / 2 != dragNumberStart.Y) {
                         info.InvokeDataChanging(parentCanvas, "Move Number");
                         hasNumberMoved = true;
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -178,6 +179,7 @@ namespace OPlanner
           {
                displayGlobally = false;
                size = OPlannerDefaults.OTextSize;
+               text = "";
           }
           #endregion
 
@@ -235,7 +237,7 @@ namespace OPlanner
                     element.SetAttribute("DisplayGlobally", DisplayGlobally.ToString());
 
                if (size != OPlannerDefaults.OTextSize)
-                    element.SetAttribute("Size", size.ToString());
+                    element.SetAttribute("Size", size.ToString(CultureInfo.InvariantCulture));
 
                return element;
           }
@@ -255,7 +257,7 @@ namespace OPlanner
 
                att = node.Attributes["Size"];
                double sizeParse;
-               if (att != null && Double.TryParse(att.Value, out sizeParse))
+               if (att != null && OPlannerHelper.TryParseDouble(att.Value, out sizeParse))
                     size = sizeParse;
 
                return true;
@@ -770,9 +772,9 @@ namespace OPlanner
           {
                XmlElement element = base.GetXmlElement(doc);
                if (!Double.IsNaN(NumberXOffset))
-                    element.SetAttribute("NumberXOffset", Convert.ToString(NumberXOffset));
+                    element.SetAttribute("NumberXOffset", Convert.ToString(NumberXOffset, CultureInfo.InvariantCulture));
                if (!Double.IsNaN(NumberYOffset))
-                    element.SetAttribute("NumberYOffset", Convert.ToString(NumberYOffset));
+                    element.SetAttribute("NumberYOffset", Convert.ToString(NumberYOffset, CultureInfo.InvariantCulture));
                if (NumberType != AutoManualNone.Auto)
                     element.SetAttribute("NumberType", NumberType.ToString());
                if (NumberOffsetType != AutoManual.Auto)
@@ -788,12 +790,12 @@ namespace OPlanner
                     return false;
                XmlAttribute att = node.Attributes["NumberXOffset"];
                double xoffsetParse;
-               if (att != null && Double.TryParse(att.Value, out xoffsetParse))
+               if (att != null && OPlannerHelper.TryParseDouble(att.Value, out xoffsetParse))
                     NumberXOffset = xoffsetParse;
 
                att = node.Attributes["NumberYOffset"];
                double yoffsetParse;
-               if (att != null && Double.TryParse(att.Value, out yoffsetParse))
+               if (att != null && OPlannerHelper.TryParseDouble(att.Value, out yoffsetParse))
                     NumberYOffset = yoffsetParse;
 
                att = node.Attributes["NumberType"];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using OcadMapLibrary;
 using System.Xml;
@@ -171,28 +172,28 @@ namespace OPlanner
             }
 
             if (CanvasSize.Width != OPlannerDefaults.DefaultCanvasSize.Width || CanvasSizeMode == AutoManual.Manual)
-                settingsNode.SetAttribute("CanvasWidth", Convert.ToString(CanvasSize.Width));
+                settingsNode.SetAttribute("CanvasWidth", Convert.ToString(CanvasSize.Width, CultureInfo.InvariantCulture));
 
             if (CanvasSize.Height != OPlannerDefaults.DefaultCanvasSize.Height || CanvasSizeMode == AutoManual.Manual)
-                settingsNode.SetAttribute("CanvasHeight", Convert.ToString(CanvasSize.Height));
+                settingsNode.SetAttribute("CanvasHeight", Convert.ToString(CanvasSize.Height, CultureInfo.InvariantCulture));
 
             if (MapScale != OPlannerDefaults.MapScale)
-                settingsNode.SetAttribute("MapScale", Convert.ToString(MapScale));
+                settingsNode.SetAttribute("MapScale", Convert.ToString(MapScale, CultureInfo.InvariantCulture));
 
             if (ScaleMapBy != 100) {
-                settingsNode.SetAttribute("ScaleMapBy", Convert.ToString(ScaleMapBy));
+                settingsNode.SetAttribute("ScaleMapBy", Convert.ToString(ScaleMapBy, CultureInfo.InvariantCulture));
 
             }
 
 
             if (NumberOffsetDistance != OPlannerDefaults.NumberOffsetDistance)
-                settingsNode.SetAttribute("NumberOffsetDistance", Convert.ToString(NumberOffsetDistance));
+                settingsNode.SetAttribute("NumberOffsetDistance", Convert.ToString(NumberOffsetDistance, CultureInfo.InvariantCulture));
 
             if (NumberSize != OPlannerDefaults.NumberSize)
-                settingsNode.SetAttribute("NumberSize", Convert.ToString(NumberSize));
+                settingsNode.SetAttribute("NumberSize", Convert.ToString(NumberSize, CultureInfo.InvariantCulture));
 
             if (ControlSize != OPlannerDefaults.ControlSize)
-                settingsNode.SetAttribute("ControlSize", Convert.ToString(ControlSize));
+                settingsNode.SetAttribute("ControlSize", Convert.ToString(ControlSize, CultureInfo.InvariantCulture));
 
             if (ControlColour != OPlannerDefaults.ControlColour)
             {
@@ -200,18 +201,18 @@ namespace OPlanner
             }
 
             if (DescriptionSize != OPlannerDefaults.DescriptionSize)
-                settingsNode.SetAttribute("DescriptionSize", Convert.ToString(DescriptionSize));
+                settingsNode.SetAttribute("DescriptionSize", Convert.ToString(DescriptionSize, CultureInfo.InvariantCulture));
 
             if (LineWidth != OPlannerDefaults.LineWidth)
-                settingsNode.SetAttribute("LineWidth", Convert.ToString(LineWidth));
+                settingsNode.SetAttribute("LineWidth", Convert.ToString(LineWidth, CultureInfo.InvariantCulture));
 
             if (CoursesPrintXOffset != 0) {
-                settingsNode.SetAttribute("CoursesPrintXOffset", Convert.ToString(CoursesPrintXOffset));
+                settingsNode.SetAttribute("CoursesPrintXOffset", Convert.ToString(CoursesPrintXOffset, CultureInfo.InvariantCulture));
             }
 
             if (CoursesPrintYOffset != 0)
             {
-                settingsNode.SetAttribute("CoursesPrintYOffset", Convert.ToString(CoursesPrintYOffset));
+                settingsNode.SetAttribute("CoursesPrintYOffset", Convert.ToString(CoursesPrintYOffset, CultureInfo.InvariantCulture));
             }
 
             if (CoursesPageMediaSize != null)
@@ -304,7 +305,7 @@ namespace OPlanner
                 double d;
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         CanvasSize.Width = d;
                 }
 
@@ -312,7 +313,7 @@ namespace OPlanner
                 valueAttribute = settingsNode.Attributes["CanvasHeight"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         CanvasSize.Height = d;
                 }
 
@@ -320,14 +321,14 @@ namespace OPlanner
                 valueAttribute = settingsNode.Attributes["MapScale"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         MapScale = d;
                 }
 
                 valueAttribute = settingsNode.Attributes["ScaleMapBy"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                     {
                         ScaleMapBy = d;
                         if (ScaleMapBy <= 0) ScaleMapBy = 100;
@@ -339,21 +340,21 @@ namespace OPlanner
                 valueAttribute = settingsNode.Attributes["NumberOffsetDistance"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         NumberOffsetDistance = d;
                 }
 
                 valueAttribute = settingsNode.Attributes["NumberSize"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         NumberSize = d;
                 }
 
                 valueAttribute = settingsNode.Attributes["ControlSize"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         ControlSize = d;
                 }
 
@@ -377,28 +378,28 @@ namespace OPlanner
                 valueAttribute = settingsNode.Attributes["DescriptionSize"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         DescriptionSize = d;
                 }
 
                 valueAttribute = settingsNode.Attributes["LineWidth"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         LineWidth = d;
                 }
 
                 valueAttribute = settingsNode.Attributes["CoursesPrintXOffset"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         CoursesPrintXOffset = d;
                 }
 
                 valueAttribute = settingsNode.Attributes["CoursesPrintYOffset"];
                 if (valueAttribute != null)
                 {
-                    if (Double.TryParse(valueAttribute.Value, out d))
+                    if (OPlannerHelper.TryParseDouble(valueAttribute.Value, out d))
                         CoursesPrintYOffset = d;
                 }
 
@@ -676,7 +677,7 @@ namespace OPlanner
             mapInfo = new MapInfo();
         }
 
-        public void LoadFromFile(string fileName)
+        public bool LoadFromFile(string fileName)
         {
             this.Clear();
             this.BasePath = fileName;
@@ -687,12 +688,13 @@ namespace OPlanner
                 doc.Load(fileName);
             }
             catch (Exception) {
-                return;
+                return false;
             }
 
             XmlNode rootNode = doc.SelectSingleNode(this.XmlTag);
             if (rootNode != null)
                 this.Load(rootNode);
+            return true;
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace OPlanner {
@@ -63,7 +64,12 @@ namespace OPlanner {
 
         public static string GetAbsolutePath(string basePath, string relative) {
             var baseUri = new Uri(new Uri(basePath), Uri.UnescapeDataString(relative));
-            return Uri.UnescapeDataString(baseUri.AbsolutePath);
+            return baseUri.LocalPath;
+        }
+
+        // A number in a course file: written in the invariant culture, or in this machine's culture by an earlier version
+        public static bool TryParseDouble(string value, out double result) {
+            return Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) || Double.TryParse(value, out result);
         }
 
         public static string GetRelativePath(string basePath, string absolute) {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Xml;
 
@@ -195,11 +196,11 @@ namespace OPlanner
             node.SetAttribute("Name", Name);
             if (Climb != 0)
             {
-                node.SetAttribute("Climb", Convert.ToString(Climb));
+                node.SetAttribute("Climb", Convert.ToString(Climb, CultureInfo.InvariantCulture));
             }
             if (ExtraLength != 0)
             {
-                node.SetAttribute("ExtraLength", Convert.ToString(ExtraLength));
+                node.SetAttribute("ExtraLength", Convert.ToString(ExtraLength, CultureInfo.InvariantCulture));
             }
             if (TapesToFinish)
             {
@@ -219,13 +220,13 @@ namespace OPlanner
             //Climb
             tmp = node.Attributes["Climb"];
             double dtmp;
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 Climb = dtmp;
             }
             //ExtraLength
             tmp = node.Attributes["ExtraLength"];
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 ExtraLength = dtmp;
             }
@@ -510,7 +511,7 @@ namespace OPlanner
             int lastIdx = -1;
             int controlNum = 0;
             int numControls = GetNumControls();
-            if (legNum < 1 || legNum > numControls)
+            if (legNum < 1 || legNum > numControls + 1)
             {
                 return 0;
             }
@@ -736,11 +737,11 @@ namespace OPlanner
             XmlElement section = doc.CreateElement("FeatureSize");
             if (featureSize.Width != 0)
             {
-                section.SetAttribute("X", featureSize.Width.ToString());
+                section.SetAttribute("X", featureSize.Width.ToString(CultureInfo.InvariantCulture));
             }
             if (featureSize.Height != 0)
             {
-                section.SetAttribute("Y", featureSize.Height.ToString());
+                section.SetAttribute("Y", featureSize.Height.ToString(CultureInfo.InvariantCulture));
             }
             if (section.Attributes.Count > 0)
             {
@@ -794,12 +795,12 @@ namespace OPlanner
             {
                 tmp = section.Attributes["X"];
                 double dtmp;
-                if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+                if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
                 {
                     featureSize.Width = dtmp;
                 }
                 tmp = section.Attributes["Y"];
-                if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+                if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
                 {
                     featureSize.Height = dtmp;
                 }
@@ -862,9 +863,9 @@ namespace OPlanner
         {
             XmlElement node = base.GetXmlElement(doc);
             //X
-            node.SetAttribute("X", Convert.ToString(X));
+            node.SetAttribute("X", Convert.ToString(X, CultureInfo.InvariantCulture));
             //Y
-            node.SetAttribute("Y", Convert.ToString(Y));
+            node.SetAttribute("Y", Convert.ToString(Y, CultureInfo.InvariantCulture));
 
             return node;
         }
@@ -875,13 +876,13 @@ namespace OPlanner
             XmlAttribute tmp;
             tmp = node.Attributes["X"];
             double dtmp;
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 X = dtmp;
             }
             //Y
             tmp = node.Attributes["Y"];
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 Y = dtmp;
             }
@@ -919,7 +920,7 @@ namespace OPlanner
             //Opacity
             if (opacity != DefaultOpacity)
             {
-                node.SetAttribute("Opacity", Convert.ToString(Opacity));
+                node.SetAttribute("Opacity", Convert.ToString(Opacity, CultureInfo.InvariantCulture));
             }
 
             return node;
@@ -931,7 +932,7 @@ namespace OPlanner
             XmlAttribute tmp;
             tmp = node.Attributes["Opacity"];
             double dtmp;
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp) && dtmp >= 0 && dtmp <= 100)
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp) && dtmp >= 0 && dtmp <= 100)
             {
                 Opacity = dtmp;
             }
@@ -983,9 +984,9 @@ namespace OPlanner
         {
             XmlElement node = base.GetXmlElement(doc);
             //X
-            node.SetAttribute("X", Convert.ToString(X));
+            node.SetAttribute("X", Convert.ToString(X, CultureInfo.InvariantCulture));
             //Y
-            node.SetAttribute("Y", Convert.ToString(Y));
+            node.SetAttribute("Y", Convert.ToString(Y, CultureInfo.InvariantCulture));
 
             return node;
         }
@@ -996,13 +997,13 @@ namespace OPlanner
             XmlAttribute tmp;
             tmp = node.Attributes["X"];
             double dtmp;
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 X = dtmp;
             }
             //Y
             tmp = node.Attributes["Y"];
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 Y = dtmp;
             }
@@ -1041,7 +1042,7 @@ namespace OPlanner
             //Opacity
             if (opacity != DefaultOpacity)
             {
-                node.SetAttribute("Opacity", Convert.ToString(Opacity));
+                node.SetAttribute("Opacity", Convert.ToString(Opacity, CultureInfo.InvariantCulture));
             }
 
             return node;
@@ -1053,7 +1054,7 @@ namespace OPlanner
             XmlAttribute tmp;
             tmp = node.Attributes["Opacity"];
             double dtmp;
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp) && dtmp >= 0 && dtmp <= 100)
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp) && dtmp >= 0 && dtmp <= 100)
             {
                 Opacity = dtmp;
             }
@@ -1093,7 +1094,7 @@ namespace OPlanner
             //Rotation
             if (rotation != 0)
             {
-                node.SetAttribute("Rotation", Convert.ToString(rotation));
+                node.SetAttribute("Rotation", Convert.ToString(rotation, CultureInfo.InvariantCulture));
             }
 
             return node;
@@ -1105,7 +1106,7 @@ namespace OPlanner
             XmlAttribute tmp;
             tmp = node.Attributes["Rotation"];
             double dtmp;
-            if (tmp != null && double.TryParse(tmp.Value, out dtmp))
+            if (tmp != null && OPlannerHelper.TryParseDouble(tmp.Value, out dtmp))
             {
                 rotation = dtmp;
             }

@@ -121,7 +121,7 @@ namespace OPlanner
 
 			newInfo.ZoomLevel = ZoomLevel;
 
-			newInfo.LoadClonedData(data.Clone());
+			newInfo.LoadClonedData(data == null ? null : data.Clone());
 
 			return newInfo;
 		}

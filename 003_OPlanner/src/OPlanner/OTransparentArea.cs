@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
@@ -28,7 +29,7 @@ namespace OPlanner {
 		public override XmlElement GetXmlElement(XmlDocument doc) {
 			XmlElement e = (base.GetXmlElement(doc));
 			if (size != OPlannerDefaults.TransparentAreaSize)
-				e.SetAttribute("Size", size.ToString());
+				e.SetAttribute("Size", size.ToString(CultureInfo.InvariantCulture));
 			if (!displayGlobally)
 				e.SetAttribute("DisplayGlobally", DisplayGlobally.ToString());
 			return e;
@@ -50,7 +51,7 @@ namespace OPlanner {
 			XmlAttribute xa = node.Attributes["Size"];
 			if (xa != null) {
 				Double d;
-				if (Double.TryParse(xa.Value, out d))
+				if (OPlannerHelper.TryParseDouble(xa.Value, out d))
 					this.size = d;
 			}
 			xa = node.Attributes["DisplayGlobally"];

@@ -319,7 +319,15 @@ namespace OPlanner
             fileOpen = true;
 
             OPlannerData newData = new OPlannerData();
-            newData.LoadFromFile(fileName);
+            if (!newData.LoadFromFile(fileName))
+            {
+                // the file stays closed
+                fileOpen = false;
+                ErrorManager manager = new ErrorManager();
+                manager.AddError("The course file cannot be read: " + fileName);
+                manager.ShowErrors(this);
+                return;
+            }
 
             info.LoadData(newData);
             currentFile = fileName;
@@ -763,7 +771,11 @@ namespace OPlanner
                 xml.Save(fileName);
             }
             catch (Exception)
-            {}
+            {
+                ErrorManager manager = new ErrorManager();
+                manager.AddError("The course data cannot be written: " + fileName);
+                manager.ShowErrors(this);
+            }
         }
 
         // Launch the window to scale coordinates

@@ -121,7 +121,7 @@ namespace OPlanner
         {
             for (int i = 0; i < minCodes.Count; i++)
             {
-                clone.minCodes.Add(new KeyValuePair<Type, int>(minCodes[i].Key, minCodes[i].Value));
+                clone.SetMinCodeNum(minCodes[i].Value, minCodes[i].Key);
             }
 
         }

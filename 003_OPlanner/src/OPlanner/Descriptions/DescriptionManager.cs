@@ -31,7 +31,10 @@ namespace OPlanner
             doc.XmlResolver = null;
             try
             {
-                doc.Load(Application.GetRemoteStream(new Uri("pack://siteoforigin:,,,/" + fileName)).Stream);
+                using (Stream stream = Application.GetRemoteStream(new Uri("pack://siteoforigin:,,,/" + fileName)).Stream)
+                {
+                    doc.Load(stream);
+                }
             }
             catch (Exception)
             {

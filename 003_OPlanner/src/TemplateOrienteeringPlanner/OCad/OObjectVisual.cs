@@ -167,7 +167,16 @@ namespace OPlanner
 
             OBaseObject nextObject = course.GetNextConnectableObject(ObjectData);
             if (nextObject == null)
+            {
+                // the last object of the course has no line
+                if (associatedLine != null)
+                {
+                    parentCanvas.OObjectContainer.Children.Remove(associatedLine);
+                    brushColor = "";
+                    associatedLine = null;
+                }
                 return;
+            }
 
             IConnectableObject nextConn = (IConnectableObject)nextObject.GetObject(typeof(IConnectableObject));
             if (nextConn == null)
