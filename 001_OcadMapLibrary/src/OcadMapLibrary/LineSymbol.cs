@@ -453,8 +453,10 @@ namespace OcadMapLibrary
 			List<MapPathFigure> parts = data.SplitByCorner();
 
 			for (int i = 0; i < parts.Count - 1; i++) {
-				double angle = (parts[i].GetAngleAtEnd() + parts[i + 1].GetAngleAtStart()) / 2.0;
-				if (Math.Abs(parts[i].GetAngleAtEnd() - parts[i + 1].GetAngleAtStart()) > Math.PI)
+				double angleAtEnd = parts[i].GetAngleAtEnd();
+				double angleAtStart = parts[i + 1].GetAngleAtStart();
+				double angle = (angleAtEnd + angleAtStart) / 2.0;
+				if (Math.Abs(angleAtEnd - angleAtStart) > Math.PI)
 					angle += Math.PI;
 				angle = angle / Math.PI * 180.0;
 				Point point = parts[i + 1].StartPoint;
