@@ -137,7 +137,7 @@ namespace OcdToXamlConverter
 
         private bool CreateObject(TElement element, Canvas parent, out Rect rect)
         {
-            bool ok = true;
+            bool subtractStrokeWidth = true;
             rect = Rect.Empty;
 
             TBaseSym symbol = this.GetSymbolByNum(element.Sym);
@@ -154,7 +154,7 @@ namespace OcdToXamlConverter
             if (symbol is TPointSym)
             {
                 TPointSym pointSymbol = (TPointSym)symbol;
-                FrameworkElement el = CreatePointSymbol(pointSymbol.Elts, ok);
+                FrameworkElement el = CreatePointSymbol(pointSymbol.Elts, subtractStrokeWidth);
                 if (el == null)
                 {
                     return false;
@@ -414,7 +414,7 @@ namespace OcdToXamlConverter
 
                                 System.Windows.Point pt = parts[partIndxes].GetPointAtDistance(dist);
                                 xAngle = parts[partIndxes].GetAngleAtDistance(dist) / Math.PI * 180;
-                                FrameworkElement x = CreatePointSymbol(lineSymbol.MainSymbol, ok);
+                                FrameworkElement x = CreatePointSymbol(lineSymbol.MainSymbol, subtractStrokeWidth);
                                 var rotation = new RotateTransform(xAngle);
                                 x.LayoutTransform = rotation;
 
@@ -461,7 +461,7 @@ namespace OcdToXamlConverter
                             continue;
                         }
 
-                        FrameworkElement x = CreatePointSymbol(lineSymbol.CornerSymbol, ok);
+                        FrameworkElement x = CreatePointSymbol(lineSymbol.CornerSymbol, subtractStrokeWidth);
                         var rotation = new RotateTransform(angle);
                         x.LayoutTransform = rotation;
 
@@ -484,7 +484,7 @@ namespace OcdToXamlConverter
                     double angle = lineHelper.OcdSegments[lineHelper.OcdSegments.Count - 1].GetAngleAtEnd(false) / Math.PI * 180;
                     Point pt = lineHelper.End;
 
-                    FrameworkElement x = CreatePointSymbol(lineSymbol.EndSymbol, ok);
+                    FrameworkElement x = CreatePointSymbol(lineSymbol.EndSymbol, subtractStrokeWidth);
                     var rotation = new RotateTransform(angle);
                     x.LayoutTransform = rotation;
 
@@ -505,7 +505,7 @@ namespace OcdToXamlConverter
                     double angle = lineHelper.OcdSegments[0].GetAngleAtStart(false) / Math.PI * 180;
                     Point pt = lineHelper.Start;
 
-                    FrameworkElement x = CreatePointSymbol(lineSymbol.StartSymbol, ok);
+                    FrameworkElement x = CreatePointSymbol(lineSymbol.StartSymbol, subtractStrokeWidth);
                     var rotation = new RotateTransform(angle);
                     x.LayoutTransform = rotation;
 
@@ -644,7 +644,7 @@ namespace OcdToXamlConverter
                 if ((areaSymbol.StructMode == 1) && (areaSymbol.Elts.Length > 0))
                 {
                     TiledArea shapepat = new TiledArea();
-                    shapepat.TargetDrawing = this.CreateElementsGroup(areaSymbol.Elts, ok);
+                    shapepat.TargetDrawing = this.CreateElementsGroup(areaSymbol.Elts, subtractStrokeWidth);
 
                     shapepat.FillTransform = new RotateTransform(-0.1 * areaSymbol.StructAngle);
                     shapepat.SpacingMode = SpacingMode.Absolute;
@@ -657,7 +657,7 @@ namespace OcdToXamlConverter
                 if ((areaSymbol.StructMode == 2) && (areaSymbol.Elts.Length > 0))
                 {
                     TiledArea shapepat = new TiledArea();
-                    shapepat.TargetDrawing = this.CreateElementsGroup(areaSymbol.Elts, ok);
+                    shapepat.TargetDrawing = this.CreateElementsGroup(areaSymbol.Elts, subtractStrokeWidth);
                     shapepat.FillTransform = new RotateTransform(-0.1 * areaSymbol.StructAngle);
                     shapepat.SpacingMode = SpacingMode.Absolute;
                     shapepat.HorizontalSpacing = GetLength(areaSymbol.StructWidth) * 1.08;

@@ -1283,7 +1283,7 @@ namespace OcdToXamlConverter
         /// </summary>
         private bool CreateObject(TElement element, Canvas parent, out Rect rect)
         {
-            bool useTraditionalColors = false;
+            bool subtractStrokeWidth = false;
 
             rect = Rect.Empty;
 
@@ -1298,7 +1298,7 @@ namespace OcdToXamlConverter
             {
                 TPointSym pointSym = (TPointSym)symbol;
 
-                FrameworkElement symbolControl = this.CreatePointSymbol(pointSym.Elts, useTraditionalColors);
+                FrameworkElement symbolControl = this.CreatePointSymbol(pointSym.Elts, subtractStrokeWidth);
                 if (symbolControl == null) return false;
 
                 if (element.Poly.Length <= 0) return false;
@@ -1527,7 +1527,7 @@ namespace OcdToXamlConverter
 
                                     angle = pathParts[k].GetAngleAtDistance(dist) / Math.PI * 180;
 
-                                    FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.MainSymbol, useTraditionalColors);
+                                    FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.MainSymbol, subtractStrokeWidth);
                                     RotateTransform rt = new RotateTransform(angle);
                                     symbolControl.LayoutTransform = rt;
                                     Rect r = GetExtent(lineSym.MainSymbol);
@@ -1568,7 +1568,7 @@ namespace OcdToXamlConverter
                         {
                             continue;
                         }
-                        FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.CornerSymbol, useTraditionalColors);
+                        FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.CornerSymbol, subtractStrokeWidth);
                         RotateTransform rt = new RotateTransform(angle);
                         symbolControl.LayoutTransform = rt;
                         Rect r = GetExtent(lineSym.CornerSymbol);
@@ -1588,7 +1588,7 @@ namespace OcdToXamlConverter
                     double angle = pathHelper.OcdSegments[pathHelper.OcdSegments.Count - 1].GetAngleAtEnd(false) / Math.PI * 180;
 
                     Point pt = pathHelper.End;
-                    FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.EndSymbol, useTraditionalColors);
+                    FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.EndSymbol, subtractStrokeWidth);
                     RotateTransform rt = new RotateTransform(angle);
                     symbolControl.LayoutTransform = rt;
                     Rect r = GetExtent(lineSym.EndSymbol);
@@ -1607,7 +1607,7 @@ namespace OcdToXamlConverter
                     double angle = pathHelper.OcdSegments[0].GetAngleAtStart(false) / Math.PI * 180;
 
                     Point pt = pathHelper.Start;
-                    FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.StartSymbol, useTraditionalColors);
+                    FrameworkElement symbolControl = this.CreatePointSymbol(lineSym.StartSymbol, subtractStrokeWidth);
                     RotateTransform rt = new RotateTransform(angle);
                     symbolControl.LayoutTransform = rt;
                     Rect r = GetExtent(lineSym.StartSymbol);
@@ -1746,7 +1746,7 @@ namespace OcdToXamlConverter
                 if (areaSym.StructMode == 1 && areaSym.Elts.Length > 0)
                 {
                     TiledArea ta = new TiledArea();
-                    ta.TargetDrawing = this.CreateElementsGroup(areaSym.Elts, useTraditionalColors);
+                    ta.TargetDrawing = this.CreateElementsGroup(areaSym.Elts, subtractStrokeWidth);
                     ta.FillTransform = new RotateTransform(-0.1 * areaSym.StructAngle);
                     ta.SpacingMode = SpacingMode.Absolute;
                     ta.HorizontalSpacing = OcdBaseFileReader.GetLength(areaSym.StructWidth) * 1.08;
@@ -1758,7 +1758,7 @@ namespace OcdToXamlConverter
                 if (areaSym.StructMode == 2 && areaSym.Elts.Length > 0)
                 {
                     TiledArea ta = new TiledArea();
-                    ta.TargetDrawing = this.CreateElementsGroup(areaSym.Elts, useTraditionalColors);
+                    ta.TargetDrawing = this.CreateElementsGroup(areaSym.Elts, subtractStrokeWidth);
                     ta.FillTransform = new RotateTransform(-0.1 * areaSym.StructAngle);
                     ta.SpacingMode = SpacingMode.Absolute;
                     ta.HorizontalSpacing = OcdBaseFileReader.GetLength(areaSym.StructWidth) * 1.08;
