@@ -354,14 +354,12 @@ namespace OcdToXamlConverter
                                 {
                                     double g1 = 0.5 * (mainLength - secGap);
                                     double g2 = secGap;
-                                    double _mainGap = mainGap;
-                                    main.StrokeDashArray = new DoubleCollection(new[] { g1 / GetLength(lineSymbol.LineWidth), g2 / GetLength(lineSymbol.LineWidth), g1 / GetLength(lineSymbol.LineWidth), _mainGap / GetLength(lineSymbol.LineWidth) });
+                                    main.StrokeDashArray = new DoubleCollection(new[] { g1 / GetLength(lineSymbol.LineWidth), g2 / GetLength(lineSymbol.LineWidth), g1 / GetLength(lineSymbol.LineWidth), mainGap / GetLength(lineSymbol.LineWidth) });
 
                                 }
                                 else
                                 {
-                                    var _mainGap = mainGap;
-                                    main.StrokeDashArray = new DoubleCollection(new[] { mainLength / GetLength(lineSymbol.LineWidth), _mainGap / GetLength(lineSymbol.LineWidth) });
+                                    main.StrokeDashArray = new DoubleCollection(new[] { mainLength / GetLength(lineSymbol.LineWidth), mainGap / GetLength(lineSymbol.LineWidth) });
 
                                 }
                                 main.StrokeDashOffset = offsetFromStart / GetLength(lineSymbol.LineWidth);
