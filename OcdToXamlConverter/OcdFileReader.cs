@@ -81,17 +81,17 @@ namespace OcdToXamlConverter
             }
 
             // Read versions
-            short main_version = br.ReadInt16();
-            short sub_version = br.ReadInt16();
+            short file_type = br.ReadInt16();
+            short version = br.ReadInt16();
             ss.Seek(0, SeekOrigin.Begin);
 
             // Select the reader object based on the version
-            if (sub_version >= 6 && sub_version <= 8) 
+            if (version >= 6 && version <= 8) 
             {
                 this.reader = new Ocd8FileReader();
                 return (this.reader.LoadFile(ss));
             }
-            else if (sub_version == 9 || sub_version == 10)
+            else if (version == 9 || version == 10)
             {
                 this.reader = new Ocd9FileReader();
                 return (this.reader.LoadFile(ss));
