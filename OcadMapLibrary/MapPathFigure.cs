@@ -119,8 +119,8 @@ namespace OcadMapLibrary
                 if (scale > -minCos)
                     scale = -minCos;
             }
-            double fullShit = shift / scale;
-            Point newPoint = new Point(point.X + Math.Sin(middleAngle) * fullShit, point.Y - Math.Cos(middleAngle) * fullShit);
+            double fullShift = shift / scale;
+            Point newPoint = new Point(point.X + Math.Sin(middleAngle) * fullShift, point.Y - Math.Cos(middleAngle) * fullShift);
             return newPoint;
         }
         /// <summary>
