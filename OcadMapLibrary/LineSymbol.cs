@@ -297,14 +297,14 @@ namespace OcadMapLibrary
 				dashMainLength = Math.Max(totalLength - (dashEndLength + dashInfoCopy.DashMainGap) * 2, 0);
 			}
 			int dashCount;
-			int tempCount = Math.Max(minNumGaps, 0) - 1;
+			int minDashCount = Math.Max(minNumGaps, 0) - 1;
 			if (dashMainLength > 0) {
 				dashCount = (int)Math.Round((totalLength - dashEndLength * 2 - dashInfoCopy.DashMainGap) / (dashMainLength + dashInfoCopy.DashMainGap) + 0.1);
-				if (dashCount < tempCount) {
-					dashCount = tempCount;
+				if (dashCount < minDashCount) {
+					dashCount = minDashCount;
 				}
 			} else {
-				dashCount = tempCount;
+				dashCount = minDashCount;
 			}
 			if (dashCount < 0 || (dashCount == 0 && dashEndLength <= 0.0)) {
 				dashEndLength = totalLength / 2.0;
@@ -339,14 +339,14 @@ namespace OcadMapLibrary
 			if (dashEndLength == 0) {
 				mainDashPath = data;
 			} else {
-				var tempPaths = data.SplitAtLength(dashEndLength);
-				startDashPath = tempPaths[0];
+				var splitPaths = data.SplitAtLength(dashEndLength);
+				startDashPath = splitPaths[0];
 				if (totalLength - dashEndLength * 2 > 0) {
-					tempPaths = tempPaths[1].SplitAtLength(totalLength - dashEndLength * 2);
-					mainDashPath = tempPaths[0];
-					endDashPath = tempPaths[1];
+					splitPaths = splitPaths[1].SplitAtLength(totalLength - dashEndLength * 2);
+					mainDashPath = splitPaths[0];
+					endDashPath = splitPaths[1];
 				} else {
-					endDashPath = tempPaths[1];
+					endDashPath = splitPaths[1];
 				}
 			}
 
