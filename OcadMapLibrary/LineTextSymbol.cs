@@ -104,14 +104,14 @@ namespace OcadMapLibrary
             if (data.HasLength() == false)
                 return;
 
-            string increasedText = text;
-            if (increasedText.StartsWith("\r"))
-                increasedText = increasedText.Substring(1);
+            string strippedText = text;
+            if (strippedText.StartsWith("\r"))
+                strippedText = strippedText.Substring(1);
 
-            if (increasedText.StartsWith("\n"))
-                increasedText = increasedText.Substring(1);
+            if (strippedText.StartsWith("\n"))
+                strippedText = strippedText.Substring(1);
 
-            increasedText = increasedText.Replace("\t", "");
+            strippedText = strippedText.Replace("\t", "");
 
             FormattedText formattedText;
 
@@ -127,25 +127,25 @@ namespace OcadMapLibrary
                 spaceWidth = formattedText.WidthIncludingTrailingWhitespace * this.CharacterSpace / 100 * 0.9;
             }
 
-            if (increasedText.StartsWith("Winter"))
+            if (strippedText.StartsWith("Winter"))
                 Console.WriteLine("hi");
 
             double totalWidth = 0;
-            for (int idx = 0; idx < increasedText.Length; idx++)
+            for (int idx = 0; idx < strippedText.Length; idx++)
             {
-                formattedText = this.GetFormattedText(increasedText.Substring(idx, 1), Colors.Black);
+                formattedText = this.GetFormattedText(strippedText.Substring(idx, 1), Colors.Black);
                 double charWidth = formattedText.WidthIncludingTrailingWhitespace * 0.9;
 
                 totalWidth += charWidth;
 
-                if (idx < increasedText.Length - 1)
+                if (idx < strippedText.Length - 1)
                     totalWidth += spaceWidth;
             }
 
             if (this.Alignment == TextAlignment.Justify)
             {
-                if (increasedText.Length > 1)
-                    dotDistanceOffset = (dataLength - totalWidth) / (increasedText.Length - 1);
+                if (strippedText.Length > 1)
+                    dotDistanceOffset = (dataLength - totalWidth) / (strippedText.Length - 1);
                 else
                     beginOffset = (dataLength - totalWidth) / 2;
             }
@@ -159,9 +159,9 @@ namespace OcadMapLibrary
             }
 
             dotDistance = beginOffset;
-            for (int idx = 0; idx < increasedText.Length; idx++)
+            for (int idx = 0; idx < strippedText.Length; idx++)
             {
-                formattedText = this.GetFormattedText(increasedText.Substring(idx, 1), mapColor.Color);
+                formattedText = this.GetFormattedText(strippedText.Substring(idx, 1), mapColor.Color);
                 double charWidth = formattedText.WidthIncludingTrailingWhitespace * 0.9;
 
                 Point pos;
