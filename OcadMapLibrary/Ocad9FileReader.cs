@@ -488,9 +488,9 @@ namespace OcadMapLibrary
             }
 
             double fontSizeinPoint = (double)symbol.FontSize / 10;
-            double param = (fontSizeinPoint * 96) / 72;
-            txtSym.FontSize = param;
-            txtSym.LineHeight = symbol.LineSpace * param / 100;
+            double fontSize = (fontSizeinPoint * 96) / 72;
+            txtSym.FontSize = fontSize;
+            txtSym.LineHeight = symbol.LineSpace * fontSize / 100;
 
             if (symbol.Tabs.Length > 0)
             {
@@ -547,8 +547,8 @@ namespace OcadMapLibrary
             }
 
             double fontSizeinPoint = (double)symbol.FontSize / 10;
-            double param  = (fontSizeinPoint* 96)/ 72;
-            ltxtSym.FontSize = param;
+            double fontSize  = (fontSizeinPoint* 96)/ 72;
+            ltxtSym.FontSize = fontSize;
 
             ltxtSym.CharacterSpace = symbol.CharSpace;
 
