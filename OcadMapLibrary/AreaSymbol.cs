@@ -145,9 +145,9 @@ namespace OcadMapLibrary
             // bouning box for drawing the tiles
             if (tileRotation != 0)
             {
-                var arotateTransform = new RotateTransform(-tileRotation);
+                var counterRotateTransform = new RotateTransform(-tileRotation);
                 var rotatedGeometry = geometry.Clone();
-                rotatedGeometry.Transform = arotateTransform;
+                rotatedGeometry.Transform = counterRotateTransform;
                 rotatedGeometryRect = rotatedGeometry.Bounds;
             }
 
