@@ -57,8 +57,7 @@ namespace OcadMapLibrary
             for (int elIdx = 0; elIdx < pointSymbolElements.Count; elIdx++)
             {
                 // union all element rectangles
-                Rect bitmapRect = pointSymbolElements[elIdx].GetBoundingRect(position);
-                boundingRect.Union(bitmapRect);
+                boundingRect.Union(pointSymbolElements[elIdx].GetBoundingRect(position));
             }
 
             return boundingRect;
