@@ -489,7 +489,7 @@ namespace OPlanner
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
             {
-                DependencyObject child = (DependencyObject)VisualTreeHelper.GetChild(obj, i);
+                DependencyObject child = VisualTreeHelper.GetChild(obj, i);
                 if (child != null)
                 {
                     if (child is Panel && ((Panel)child).IsItemsHost)
@@ -518,7 +518,7 @@ namespace OPlanner
 
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
             {
-                DependencyObject child = (DependencyObject)VisualTreeHelper.GetChild(obj, i);
+                DependencyObject child = VisualTreeHelper.GetChild(obj, i);
                 if (child != null)
                 {
                     if (child is ScrollViewer && ((ScrollViewer)child).IsAncestorOf(itemsHost))

@@ -439,7 +439,7 @@ namespace OPlanner
 
 			PrintCapabilities printCapabilities = printDialog.PrintQueue.GetPrintCapabilities(printDialog.PrintTicket);
 			Size printSize = new Size(printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight);		// This includes margins
-			Size printableArea = new Size((double)printCapabilities.PageImageableArea.ExtentWidth, (double)printCapabilities.PageImageableArea.ExtentHeight);	// This doesn't include margins
+			Size printableArea = new Size(printCapabilities.PageImageableArea.ExtentWidth, printCapabilities.PageImageableArea.ExtentHeight);	// This doesn't include margins
 
 
 			FixedDocument fixedDoc = new FixedDocument();

@@ -87,7 +87,7 @@ namespace OPlanner {
 			Brush brush = new SolidColorBrush(color);
 
 			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = (Geometry)Path.GetGeometry();
+			rc.Data = Path.GetGeometry();
 			rc.Fill = brush;
 			return rc;
 		}

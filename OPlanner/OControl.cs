@@ -115,7 +115,7 @@ namespace OPlanner
 
         public FrameworkElement GetVisual(CourseViewType viewType)
         {
-            OPlannerData data = (OPlannerData)GetData();
+            OPlannerData data = GetData();
             Brush colour = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
             Path path = new Path();
@@ -150,7 +150,7 @@ namespace OPlanner
 
         private Geometry GetGeometry()
         {
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry outerCircle = new EllipseGeometry(new Point(0.0, 0.0), 50, 50);
             outerCircle.Transform = new ScaleTransform(scale, scale, 0.0, 0.0);

@@ -120,7 +120,7 @@ namespace OPlanner {
                 //Only draw opacity because its drawing is expensive
                 if (opacityObject.Opacity != 100 || numberText.Opacity != 1) {
                     // (opacity val - 0 to 100) -> (opacitiy draw - 0 to 1)
-                    numberText.Opacity = (double)opacityObject.Opacity / 100.0;
+                    numberText.Opacity = opacityObject.Opacity / 100.0;
                 }
             }
         }

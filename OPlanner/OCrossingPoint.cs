@@ -193,7 +193,7 @@ namespace OPlanner
 
         public FrameworkElement GetVisual(CourseViewType viewType)
         {
-            OPlannerData data = (OPlannerData)GetData();
+            OPlannerData data = GetData();
             Canvas visual = new Canvas();
 
             Brush colour = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
@@ -205,7 +205,7 @@ namespace OPlanner
 
             visual.Children.Add(path);
 
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry innerCircle = Geometry.Parse("M -20,-35 Q 0,0 -20,35 L 20,35 Q 0,0 20,-35 L -20,-35").Clone();
             innerCircle.Transform = new ScaleTransform(scale, scale, 0.0, 0.0);
@@ -241,7 +241,7 @@ namespace OPlanner
 
         private Geometry GetGeometry()
         {
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry path = Geometry.Parse("M -20,-35 Q 0,0 -20,35 M 20,-35 Q 0,0 20,35").Clone();
             path.Transform = new ScaleTransform(scale, scale, 0.0, 0.0);

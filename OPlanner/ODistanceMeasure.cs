@@ -29,7 +29,7 @@ namespace OPlanner {
 			Brush brush = Brushes.Red;
 
 			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = (Geometry)Path.GetGeometry();
+			rc.Data = Path.GetGeometry();
 			rc.Stroke = brush;
 			rc.StrokeThickness = 1;
 			return rc;

@@ -74,7 +74,7 @@ namespace OPlanner {
 		public virtual FrameworkElement GetOutlineVisual() {
 			Brush brush = Brushes.Black;
 			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path();
-			rc.Data = (Geometry)Path.GetGeometry();
+			rc.Data = Path.GetGeometry();
 			rc.Stroke = brush;
 			rc.StrokeThickness = 1;
 			return rc;

@@ -130,7 +130,7 @@ namespace OPlanner
 
         public FrameworkElement GetVisual(CourseViewType viewType)
         {
-            OPlannerData data = (OPlannerData)GetData();
+            OPlannerData data = GetData();
             Canvas visual = new Canvas();
 
             Brush colour = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
@@ -142,7 +142,7 @@ namespace OPlanner
             visual.Children.Add(path);
 
             path = new Path();
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry innerCircle = Geometry.Parse("M -30,-30 A 60,60 0 0 1 30,-30 L 15,30 A 30,30 0 0 0 -15,30 L -30,-30").Clone();
           
@@ -178,7 +178,7 @@ namespace OPlanner
 
         private Geometry GetGeometry()
         {
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry outerCircle =
             Geometry.Parse("M -30,-30 A 60,60 0 0 0 30,-30 M -30,-30 A 60,60 0 0 1 30,-30 M -30,-30 L -15,30  M 30,-30 L 15,30 M-15,30 A 30,30 0 0 0 15,30").Clone();

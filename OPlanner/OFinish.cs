@@ -162,7 +162,7 @@ namespace OPlanner
         {
             Canvas visual = new Canvas();
 
-            OPlannerData data = (OPlannerData)GetData();
+            OPlannerData data = GetData();
             Brush colour = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
             Path path = new Path();
@@ -173,7 +173,7 @@ namespace OPlanner
 
             visual.Children.Add(path);
 
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry innerCircle = new EllipseGeometry(new Point(0.0, 0.0), 60, 60);
             innerCircle.Transform = new ScaleTransform(scale, scale, 0.0, 0.0);
@@ -209,7 +209,7 @@ namespace OPlanner
 
         private Geometry GetGeometry()
         {
-            double scale = ((OPlannerData)GetData()).ControlSize / 100.0;
+            double scale = GetData().ControlSize / 100.0;
 
             Geometry outerCircle = new EllipseGeometry(new Point(0.0, 0.0), 60, 60);
 

@@ -73,7 +73,7 @@ namespace OPlanner {
 			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
 
 			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = (Geometry)Path.GetGeometry();
+			rc.Data = Path.GetGeometry();
 			rc.Stroke = brush;
 			rc.StrokeThickness = rcData.LineWidth;
 			return rc;

@@ -135,7 +135,7 @@ namespace OPlanner
                Brush brush = Brushes.Black;
 
                System.Windows.Shapes.Path path = new System.Windows.Shapes.Path();
-               path.Data = (Geometry)Path.GetGeometry();
+               path.Data = Path.GetGeometry();
                path.Stroke = brush;
                path.StrokeThickness = 1;
                path.StrokeDashArray = new DoubleCollection(new double[] { 8, 2 });
@@ -144,11 +144,11 @@ namespace OPlanner
 
           public override FrameworkElement GetVisual(CourseViewType viewType)
           {
-               OPlannerData data = (OPlannerData)GetData();
+               OPlannerData data = GetData();
                Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
                System.Windows.Shapes.Path path = new System.Windows.Shapes.Path();
-               path.Data = (Geometry)Path.GetGeometry();
+               path.Data = Path.GetGeometry();
                path.Stroke = brush;
                path.StrokeThickness = data.LineWidth;
                path.StrokeDashArray = new DoubleCollection(new double[] { 8 / data.LineWidth, 2 / data.LineWidth });
@@ -327,7 +327,7 @@ namespace OPlanner
 
           public FrameworkElement GetVisual(CourseViewType viewType)
           {
-               OPlannerData data = (OPlannerData)GetData();
+               OPlannerData data = GetData();
                Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
                TextBlock tb = new TextBlock();
@@ -498,7 +498,7 @@ namespace OPlanner
 
           public FrameworkElement GetVisual(CourseViewType viewType)
           {
-               OPlannerData data = (OPlannerData)GetData();
+               OPlannerData data = GetData();
                Brush brush = Brushes.Black;
 
                System.Windows.Shapes.Path path = new System.Windows.Shapes.Path();

@@ -180,7 +180,7 @@ namespace OPlanner
 
         public FrameworkElement GetVisual(CourseViewType viewType)
         {
-            OPlannerData data = (OPlannerData)GetData();
+            OPlannerData data = GetData();
             Brush colour = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
             Path path = new Path();
@@ -214,7 +214,7 @@ namespace OPlanner
 
         private Geometry GetGeometry()
         {
-            double scale = (((OPlannerData)GetData()).ControlSize*1.15) / 100.0;
+            double scale = (GetData().ControlSize*1.15) / 100.0;
 
             Geometry path = Geometry.Parse("M 0,-57.74 L 50,28.87 L -50,28.87 L 0,-57.74").Clone();
             path.Transform = new ScaleTransform(scale, scale, 0.0, 0.0);
