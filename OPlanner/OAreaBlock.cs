@@ -35,9 +35,9 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			var m = (OAreaBlock)clone;
-			m.DisplayGlobally = DisplayGlobally;
-			m.FillColor = FillColor;
+			var blockClone = (OAreaBlock)clone;
+			blockClone.DisplayGlobally = DisplayGlobally;
+			blockClone.FillColor = FillColor;
 		}
 		public override bool Load(XmlNode node) {
 			if (!base.Load(node))
@@ -86,10 +86,10 @@ namespace OPlanner {
 			}
 			Brush brush = new SolidColorBrush(color);
 
-			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = Path.GetGeometry();
-			rc.Fill = brush;
-			return rc;
+			System.Windows.Shapes.Path path = new System.Windows.Shapes.Path(); ;
+			path.Data = Path.GetGeometry();
+			path.Fill = brush;
+			return path;
 		}
 	}
 }

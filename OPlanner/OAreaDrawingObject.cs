@@ -14,13 +14,13 @@ namespace OPlanner {
 		public override bool HasStroke { get { return false; } }
 		public override bool HasFill { get { return true; } }
 		public override FrameworkElement GetVisual(CourseViewType viewType) {
-			var rcData = GetData();
-			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
+			var data = GetData();
+			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
-			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path();
-			rc.Data = Path.GetGeometry();
-			rc.Fill = brush;
-			return rc;
+			System.Windows.Shapes.Path path = new System.Windows.Shapes.Path();
+			path.Data = Path.GetGeometry();
+			path.Fill = brush;
+			return path;
 		}
 	}
 }

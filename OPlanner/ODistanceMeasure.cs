@@ -28,11 +28,11 @@ namespace OPlanner {
 			OPlannerData rcData = GetData();
 			Brush brush = Brushes.Red;
 
-			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = Path.GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = 1;
-			return rc;
+			System.Windows.Shapes.Path path = new System.Windows.Shapes.Path(); ;
+			path.Data = Path.GetGeometry();
+			path.Stroke = brush;
+			path.StrokeThickness = 1;
+			return path;
 		}
 	}
 }

@@ -47,13 +47,13 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			var m = (ODrawingObject)clone;
+			var drawingClone = (ODrawingObject)clone;
 			// Clone shapes
 			PathGeometry pg = path.GetGeometry();
 			if (pg != null) {
-				m.Path.Load(pg.Clone());
+				drawingClone.Path.Load(pg.Clone());
 			}
-			m.DrawingMode = DrawingMode;
+			drawingClone.DrawingMode = DrawingMode;
 		}
 		public CustomPath Path { get { return path; } }
 		public abstract bool ContainsPoint(Point? point);
@@ -73,11 +73,11 @@ namespace OPlanner {
 		public abstract bool HasFill { get; }
 		public virtual FrameworkElement GetOutlineVisual() {
 			Brush brush = Brushes.Black;
-			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path();
-			rc.Data = Path.GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = 1;
-			return rc;
+			System.Windows.Shapes.Path outline = new System.Windows.Shapes.Path();
+			outline.Data = Path.GetGeometry();
+			outline.Stroke = brush;
+			outline.StrokeThickness = 1;
+			return outline;
 		}
 		public Rect GetVisualBounds(Transform transform) {
 			System.Windows.Media.Pen p = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Black, GetData().LineWidth);

@@ -42,8 +42,8 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			var m = (OFirstAidPoint)clone;
-			m.DisplayGlobally = DisplayGlobally;
+			var firstAidClone = (OFirstAidPoint)clone;
+			firstAidClone.DisplayGlobally = DisplayGlobally;
 		}
 		public override bool Load(XmlNode node) {
 			if (!base.Load(node))
@@ -65,21 +65,21 @@ namespace OPlanner {
 		public virtual CourseObjectType DefaultObjectType { get { return CourseObjectType.Fixed; } }
 		public FrameworkElement GetOutlineVisual() {
 			Brush brush = Brushes.Black;
-			Path rc = new Path();
-			rc.Data = GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = 1;
-			return rc;
+			Path path = new Path();
+			path.Data = GetGeometry();
+			path.Stroke = brush;
+			path.StrokeThickness = 1;
+			return path;
 		}
 
 		public FrameworkElement GetVisual(CourseViewType viewType) {
-			var rcData = GetData();
-			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
+			var data = GetData();
+			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
-			Path rc = new Path();
-			rc.Data = GetGeometry();
-			rc.Fill = brush;
-			return rc;
+			Path path = new Path();
+			path.Data = GetGeometry();
+			path.Fill = brush;
+			return path;
 		}
 		public Rect GetVisualBounds(Transform transform) {
 

@@ -32,8 +32,8 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			OLinearDrawingObject m = (OLinearDrawingObject)clone;
-			m.AutoJoin = AutoJoin;
+			OLinearDrawingObject linearClone = (OLinearDrawingObject)clone;
+			linearClone.AutoJoin = AutoJoin;
 		}
 
 		public Point? GetLineStart(Point? nextPoint) {
@@ -69,14 +69,14 @@ namespace OPlanner {
 		public override bool HasStroke { get { return true; } }
 		public override bool HasFill { get { return false; } }
 		public override FrameworkElement GetVisual(CourseViewType viewType) {
-			var rcData = GetData();
-			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
+			var data = GetData();
+			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
-			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = Path.GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = rcData.LineWidth;
-			return rc;
+			System.Windows.Shapes.Path path = new System.Windows.Shapes.Path(); ;
+			path.Data = Path.GetGeometry();
+			path.Stroke = brush;
+			path.StrokeThickness = data.LineWidth;
+			return path;
 		}
 	}
 }

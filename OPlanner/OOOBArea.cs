@@ -32,8 +32,8 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			var m = (OOOBArea)clone;
-			m.DisplayGlobally = DisplayGlobally;
+			var areaClone = (OOOBArea)clone;
+			areaClone.DisplayGlobally = DisplayGlobally;
 		}
 		public override bool Load(XmlNode node) {
 			if (!base.Load(node))
@@ -65,12 +65,12 @@ namespace OPlanner {
 		public override CourseObjectType DefaultObjectType { get { return CourseObjectType.Fixed; } }
 
 		public override FrameworkElement GetVisual(CourseViewType viewType) {
-			var rcData = GetData();
+			var data = GetData();
 			var ha = new HatchedArea();
 
-			double lineSpacing = rcData.LineWidth * 2; Double lineWidth = rcData.LineWidth;
+			double lineSpacing = data.LineWidth * 2; Double lineWidth = data.LineWidth;
 
-			Color hatchColour = (Color)ColorConverter.ConvertFromString(rcData.ControlColour);
+			Color hatchColour = (Color)ColorConverter.ConvertFromString(data.ControlColour);
 
 			ha.HatchColor = hatchColour;
 			ha.HatchLineSpacing = lineSpacing;

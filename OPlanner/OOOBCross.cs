@@ -43,8 +43,8 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			var m = (OOOBCross)clone;
-			m.DisplayGlobally = DisplayGlobally;
+			var crossClone = (OOOBCross)clone;
+			crossClone.DisplayGlobally = DisplayGlobally;
 		}
 		public override bool Load(XmlNode node) {
 			if (!base.Load(node))
@@ -66,32 +66,32 @@ namespace OPlanner {
 		public virtual CourseObjectType DefaultObjectType { get { return CourseObjectType.Fixed; } }
 		public FrameworkElement GetOutlineVisual() {
 			Brush brush = Brushes.Black;
-			Path rc = new Path();
-			rc.Data = GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = 1;
-			return rc;
+			Path path = new Path();
+			path.Data = GetGeometry();
+			path.Stroke = brush;
+			path.StrokeThickness = 1;
+			return path;
 		}
 
 		public FrameworkElement GetVisual(CourseViewType viewType) {
-			var rcData = GetData();
+			var data = GetData();
 			Canvas c = new Canvas();
 
-			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
+			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
-			Path rc = new Path();
-			rc.Data = GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = rcData.LineWidth;
-            c.Children.Add(rc);
+			Path path = new Path();
+			path.Data = GetGeometry();
+			path.Stroke = brush;
+			path.StrokeThickness = data.LineWidth;
+            c.Children.Add(path);
 
             double scale = GetData().ControlSize / 100;
             Geometry g = Geometry.Parse("M -30,-30 L -30,30 L 30,30 L 30,-30 L -30,-30").Clone();
             g.Transform = new ScaleTransform(scale, scale, 0, 0);
-            rc = new Path();
-            rc.Data = g;
-            rc.Fill = Brushes.Transparent;
-            c.Children.Add(rc);
+            path = new Path();
+            path.Data = g;
+            path.Fill = Brushes.Transparent;
+            c.Children.Add(path);
 
 			return c;
 		}

@@ -37,8 +37,8 @@ namespace OPlanner {
 		}
 		public override void PopulateClone(OBaseObject clone) {
 			base.PopulateClone(clone);
-			OUncrossableBoundary m = (OUncrossableBoundary)clone;
-			m.DisplayGlobally = DisplayGlobally;
+			OUncrossableBoundary boundaryClone = (OUncrossableBoundary)clone;
+			boundaryClone.DisplayGlobally = DisplayGlobally;
 		}
 		public override bool Load(XmlNode node) {
 			if (!base.Load(node))
@@ -61,15 +61,15 @@ namespace OPlanner {
 			return clone;
 		}
 		public override FrameworkElement GetVisual(CourseViewType viewType) {
-			var rcData = GetData();
-			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(rcData.ControlColour));
+			var data = GetData();
+			Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(data.ControlColour));
 
-			System.Windows.Shapes.Path rc = new System.Windows.Shapes.Path(); ;
-			rc.Data = Path.GetGeometry();
-			rc.Stroke = brush;
-			rc.StrokeThickness = rcData.LineWidth * 2;
+			System.Windows.Shapes.Path path = new System.Windows.Shapes.Path(); ;
+			path.Data = Path.GetGeometry();
+			path.Stroke = brush;
+			path.StrokeThickness = data.LineWidth * 2;
 
-			return rc;
+			return path;
 		}
 	}
 }
