@@ -105,9 +105,9 @@ namespace OPlanner
             dbBorder.BorderBrush = Brushes.Black;
             dbBorder.BorderThickness = new Thickness(1);
             db.Content = dbBorder;
-            ToolTip db2 = new ToolTip();
-            db2.Content = "None";
-            db.ToolTip = db2;
+            ToolTip dbToolTip = new ToolTip();
+            dbToolTip.Content = "None";
+            db.ToolTip = dbToolTip;
             mainPanel.Children.Add(db);
             // Add Dimensions if column 6
             if (Column == 6)

@@ -125,8 +125,8 @@ namespace OPlanner
                 return;
             }
 
-            Size doubleClickSize = new Size(SystemParameters.MinimumHorizontalDragDistance, SystemParameters.MinimumVerticalDragDistance);
-            dragRect = new Rect(new Point(e.GetPosition(this).X - doubleClickSize.Width / 2.0, e.GetPosition(this).Y - doubleClickSize.Height / 2.0), doubleClickSize);
+            Size dragSize = new Size(SystemParameters.MinimumHorizontalDragDistance, SystemParameters.MinimumVerticalDragDistance);
+            dragRect = new Rect(new Point(e.GetPosition(this).X - dragSize.Width / 2.0, e.GetPosition(this).Y - dragSize.Height / 2.0), dragSize);
             Mouse.Capture(this, CaptureMode.SubTree);
         }
 

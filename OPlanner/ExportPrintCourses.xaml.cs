@@ -158,16 +158,16 @@ namespace OPlanner {
                 //If succesfull then export
                 if (dialog.ShowDialog(this) == true) {
                     //Get the settings
-                    double dpi2 = Double.Parse(dpiBox.Text);
+                    double dpi = Double.Parse(dpiBox.Text);
                     int quality;
                     Int32.TryParse(qualityBox.Text, out quality);
 
                     //Create a render target to draw the visual to
                     RenderTargetBitmap rtb = new RenderTargetBitmap(
-                        (int)Math.Ceiling(((size.Width + offset * 2) * dpi2 / 96.0)),
-                        (int)Math.Ceiling(((size.Height + offset * 2) * dpi2 / 96.0)),
-                        dpi2,
-                        dpi2,
+                        (int)Math.Ceiling(((size.Width + offset * 2) * dpi / 96.0)),
+                        (int)Math.Ceiling(((size.Height + offset * 2) * dpi / 96.0)),
+                        dpi,
+                        dpi,
                         PixelFormats.Pbgra32);
 
                     //Create the output encoder depending what was selected
@@ -201,12 +201,12 @@ namespace OPlanner {
 
                     //Save to the stream
                     string filename = dialog.FileName;
-                    FileStream qimage = new FileStream(filename, FileMode.Create);
+                    FileStream stream = new FileStream(filename, FileMode.Create);
                     try {
-                        encoder.Save(qimage);
+                        encoder.Save(stream);
                     }
                     finally {
-                        qimage.Close();
+                        stream.Close();
                     }
                 }
             }

@@ -476,7 +476,7 @@ namespace OPlanner
 				// One per page
 				if (onePerPage.IsChecked == true)
 				{
-					bool helperVar = false;
+					bool pageUsed = false;
 					// Symbol
 					if (item.ExportSymbol)
 					{
@@ -499,7 +499,7 @@ namespace OPlanner
 						Canvas.SetTop(descriptions, y);
 
 						fixedPageCanvas.Children.Add(descriptions);
-						helperVar = true;
+						pageUsed = true;
 					}
 
 
@@ -522,7 +522,7 @@ namespace OPlanner
 
 
 						// create another page beforehand if we need it
-						if (helperVar)
+						if (pageUsed)
 						{
 							pageContent = new PageContent();
 							fixedPage = new FixedPage();
@@ -552,7 +552,7 @@ namespace OPlanner
 						Canvas.SetTop(descriptions, y);
 
 						fixedPageCanvas.Children.Add(descriptions);
-						helperVar = true;
+						pageUsed = true;
 					}
 				}
 				// or As many per page as will fit
@@ -666,7 +666,7 @@ namespace OPlanner
 				// One per page
 				if (onePerPage.IsChecked == true)
 				{
-					bool helperVar = false;
+					bool pageUsed = false;
 					for (int i = 0; i < coursesItems.Count; i++)
 					{
 						ExportDescriptionsItem item = coursesItems[i];
@@ -674,7 +674,7 @@ namespace OPlanner
 						if (item.ExportSymbol)
 						{
 							// create another page beforehand if we need it
-							if (helperVar)
+							if (pageUsed)
 							{
 								pageContent = new PageContent();
 								fixedPage = new FixedPage();
@@ -718,14 +718,14 @@ namespace OPlanner
 							Canvas.SetTop(descriptions, y);
 
 							fixedPageCanvas.Children.Add(descriptions);
-							helperVar = true;
+							pageUsed = true;
 						}
 
 						// Text
 						if (item.ExportText)
 						{
 							// create another page beforehand if we need it
-							if (helperVar)
+							if (pageUsed)
 							{
 								pageContent = new PageContent();
 								fixedPage = new FixedPage();
@@ -770,7 +770,7 @@ namespace OPlanner
 							Canvas.SetTop(descriptions, y);
 
 							fixedPageCanvas.Children.Add(descriptions);
-							helperVar = true;
+							pageUsed = true;
 						}
 					}
 				}

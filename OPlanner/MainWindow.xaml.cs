@@ -842,9 +842,9 @@ namespace OPlanner
         // Show information about the program
         private void aboutItem_Click(object sender, RoutedEventArgs e)
         {
-            About info = new About();
-            info.Owner = this;
-            info.ShowDialog();
+            About window = new About();
+            window.Owner = this;
+            window.ShowDialog();
         }
 
         // Global check for updates

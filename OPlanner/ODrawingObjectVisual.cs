@@ -387,8 +387,8 @@ namespace OPlanner
             if (drawingObject != null)
             {
                 Point mousePoint = Mouse.GetPosition(this.parentCanvas);
-                Point centere = GetCentre();
-                Point point = new Point(mousePoint.X - centere.X, mousePoint.Y - centere.Y);
+                Point centre = GetCentre();
+                Point point = new Point(mousePoint.X - centre.X, mousePoint.Y - centre.Y);
 
                 if (this.info.SelectedTool == ToolType.CreateNormalPoint)
                 {

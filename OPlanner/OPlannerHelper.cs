@@ -63,8 +63,8 @@ namespace OPlanner {
         }
 
         public static string GetAbsolutePath(string basePath, string relative) {
-            var baseUri = new Uri(new Uri(basePath), Uri.UnescapeDataString(relative));
-            return baseUri.LocalPath;
+            var absoluteUri = new Uri(new Uri(basePath), Uri.UnescapeDataString(relative));
+            return absoluteUri.LocalPath;
         }
 
         // A number in a course file: written in the invariant culture, or in this machine's culture by an earlier version
