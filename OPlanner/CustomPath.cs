@@ -84,8 +84,7 @@ namespace OPlanner
 
             PathFigure figure = new PathFigure(this.Start, collection, this.IsClosed);
 
-            PathGeometry pathGeometry = new PathGeometry(new PathFigure[] { figure });
-            return pathGeometry;
+            return new PathGeometry(new PathFigure[] { figure });
         }
 
         public bool Load(PathGeometry geometry)

@@ -60,8 +60,7 @@ namespace OPlanner
         {
             get
             {
-                LineSegment segment = new LineSegment(this.End, true);
-                return segment;
+                return new LineSegment(this.End, true);
             }
         }
 
@@ -148,8 +147,7 @@ namespace OPlanner
         {
             get
             {
-                QuadraticBezierSegment segment = new QuadraticBezierSegment(this.Control, this.End, true);
-                return segment;
+                return new QuadraticBezierSegment(this.Control, this.End, true);
             }
         }
 

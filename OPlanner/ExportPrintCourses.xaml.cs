@@ -200,8 +200,7 @@ namespace OPlanner {
                     encoder.Frames.Add(BitmapFrame.Create(rtb));
 
                     //Save to the stream
-                    string filename = dialog.FileName;
-                    FileStream stream = new FileStream(filename, FileMode.Create);
+                    FileStream stream = new FileStream(dialog.FileName, FileMode.Create);
                     try {
                         encoder.Save(stream);
                     }

@@ -256,8 +256,7 @@ namespace OPlanner
 
 
 						// Generate output
-						string filename = saveFileDialog.FileName;
-						FileStream stream = new FileStream(filename, FileMode.Create);
+						FileStream stream = new FileStream(saveFileDialog.FileName, FileMode.Create);
 						encoder.Save(stream);
 						stream.Close();
 					}
@@ -339,8 +338,7 @@ namespace OPlanner
 
 
 						// Generate output
-						string filename = saveFileDialog.FileName;
-						FileStream stream = new FileStream(filename, FileMode.Create);
+						FileStream stream = new FileStream(saveFileDialog.FileName, FileMode.Create);
 						encoder.Save(stream);
 						stream.Close();
 					}

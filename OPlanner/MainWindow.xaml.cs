@@ -307,8 +307,7 @@ namespace OPlanner
 
             if (result == true)
             {
-                string fileName = dialog.FileName;
-                OpenFile(fileName);
+                OpenFile(dialog.FileName);
             }
         }
 
@@ -531,8 +530,7 @@ namespace OPlanner
 
                 if (result == true)
                 {
-                    string fileName = dialog.FileName;
-                    SaveFile(fileName);
+                    SaveFile(dialog.FileName);
                 }
             }
         }
@@ -755,8 +753,7 @@ namespace OPlanner
 
             if (dialogResult == true)
             {
-                string fileName = dialog.FileName;
-                ExportCourses(fileName);
+                ExportCourses(dialog.FileName);
             }
         }
 

@@ -77,7 +77,6 @@ namespace OPlanner {
 		public override CourseObjectType DefaultObjectType { get { return CourseObjectType.Fixed; } }
 
 		public override FrameworkElement GetVisual(CourseViewType viewType) {
-			OPlannerData rcData = GetData();
 			Color color;
 			try {
 				color = (Color)ColorConverter.ConvertFromString(FillColor);

@@ -50,8 +50,7 @@ namespace OPlanner
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex("0*[1-9][0-9]*");
             System.Text.RegularExpressions.Match m = r.Match(code);
             if (!m.Success) return -1;
-            int codeNum = Convert.ToInt32(m.Value);
-            return codeNum;
+            return Convert.ToInt32(m.Value);
         }
 
         public abstract List<OBaseObject> CodeObjects

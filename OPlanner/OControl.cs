@@ -21,8 +21,7 @@ namespace OPlanner
 
         public override XmlElement GetXmlElement(XmlDocument doc)
         {
-            XmlElement elem = base.GetXmlElement(doc);
-            return elem;
+            return base.GetXmlElement(doc);
         }
 
         public override string XmlTag

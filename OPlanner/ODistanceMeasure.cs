@@ -25,7 +25,6 @@ namespace OPlanner {
 			return clone;
 		}
 		public override FrameworkElement GetVisual(CourseViewType viewType) {
-			OPlannerData rcData = GetData();
 			Brush brush = Brushes.Red;
 
 			System.Windows.Shapes.Path path = new System.Windows.Shapes.Path(); ;

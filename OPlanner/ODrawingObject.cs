@@ -29,7 +29,6 @@ namespace OPlanner {
 				return false;
 			XmlAttribute xa = node.Attributes["Geometry"];
 			if (xa != null) {
-				GeometryConverter c = new GeometryConverter();
 				Geometry geometry = null;
 				try {
 					geometry = Geometry.Parse(xa.Value);
@@ -93,8 +92,7 @@ namespace OPlanner {
 				tg.Children.Add(g.Transform.Clone());
 			tg.Children.Add(transform);
 			g.Transform = tg;
-			Rect rect = g.GetRenderBounds(p);
-			return rect;
+			return g.GetRenderBounds(p);
 		}
 		public void AddLineSegment(Point point) {
 			Path.AddLineSegment(new Point(point.X - X, point.Y - Y));

@@ -107,8 +107,7 @@ namespace OPlanner {
 				tg.Children.Add(g.Transform.Clone());
 			tg.Children.Add(transform);
 			g.Transform = tg;
-			Rect rect = g.GetRenderBounds(p);
-			return rect;
+			return g.GetRenderBounds(p);
 		}
 
         private Geometry GetGeometry() {

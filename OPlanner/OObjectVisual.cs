@@ -345,8 +345,7 @@ namespace OPlanner
                         IConnectableObject nextConn = (IConnectableObject)nextObject.GetObject(typeof(IConnectableObject));
                         if (nextConn != null)
                         {
-                            Point pt = nextConn.GetCentre();
-                            return autoRotate.GetRotation(pt);
+                            return autoRotate.GetRotation(nextConn.GetCentre());
                         }
                     }
                 }

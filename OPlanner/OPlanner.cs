@@ -534,9 +534,8 @@ namespace OPlanner
 
           private Geometry GetGeometry()
           {
-               Geometry mainGeom = new EllipseGeometry(new Point(0, 0),
+               return new EllipseGeometry(new Point(0, 0),
                     3, 3);
-               return mainGeom;
           }
 
           #endregion
