@@ -99,9 +99,9 @@ namespace OPlanner
         public override void PopulateClone(OBaseObject clone)
         {
             base.PopulateClone(clone);
-            OCrossingPoint ofClone = (OCrossingPoint)clone;
-            ofClone.DisplayGlobally = this.DisplayGlobally;
-            ofClone.TextDescription = this.TextDescription;
+            OCrossingPoint crossingClone = (OCrossingPoint)clone;
+            crossingClone.DisplayGlobally = this.DisplayGlobally;
+            crossingClone.TextDescription = this.TextDescription;
         }
 
 
@@ -110,16 +110,16 @@ namespace OPlanner
             if (!base.Load(node))
                 return false;
 
-            XmlAttribute atrDisplayGlobally = node.Attributes["DisplayGlobally"];
+            XmlAttribute att = node.Attributes["DisplayGlobally"];
             bool val;
-            if (atrDisplayGlobally != null && bool.TryParse(atrDisplayGlobally.Value, out val))
+            if (att != null && bool.TryParse(att.Value, out val))
             {
                 this.displayGlobally = val;
             }
-            atrDisplayGlobally = node.Attributes["TextDescription"];
-            if (atrDisplayGlobally != null)
+            att = node.Attributes["TextDescription"];
+            if (att != null)
             {
-                this.TextDescription = atrDisplayGlobally.Value;
+                this.TextDescription = att.Value;
             }
 
             return true;

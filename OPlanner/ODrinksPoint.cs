@@ -58,8 +58,8 @@ namespace OPlanner
         public override void PopulateClone(OBaseObject clone)
         {
             base.PopulateClone(clone);
-            ODrinksPoint ofClone = (ODrinksPoint)clone;
-            ofClone.DisplayGlobally = this.DisplayGlobally;
+            ODrinksPoint drinksClone = (ODrinksPoint)clone;
+            drinksClone.DisplayGlobally = this.DisplayGlobally;
         }
 
 

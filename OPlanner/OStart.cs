@@ -110,8 +110,8 @@ namespace OPlanner
         public override void PopulateClone(OBaseObject clone)
         {
             base.PopulateClone(clone);
-            OStart ofClone = (OStart)clone;
-            ofClone.DisplayGlobally = this.DisplayGlobally;
+            OStart startClone = (OStart)clone;
+            startClone.DisplayGlobally = this.DisplayGlobally;
         }
 
         public override bool Load(XmlNode node)
